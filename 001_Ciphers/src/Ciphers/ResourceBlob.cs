@@ -1,0 +1,73 @@
+namespace Ciphers
+{
+    internal class ResourceBlob
+    {
+        internal static readonly byte[] Payload;
+        internal readonly int Seed;
+
+        static ResourceBlob()
+        {
+            if (Payload == null)
+            {
+                var resourceName = "VGhyZWVTaGFwZS5Nb2JpbGUuRGNtSGFuZGxlciU=";
+                var nameAsBytes = System.Convert.FromBase64String(resourceName);
+                resourceName = System.Text.Encoding.UTF8.GetString(nameAsBytes, 0, nameAsBytes.Length);
+                var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                Payload = StreamHelper.XorAndInflate(97L, stream);
+            }
+        }
+
+        internal static int ReadInt32(int dataLocation)
+        {                    
+            return System.BitConverter.ToInt32(Payload, dataLocation);
+        }
+
+        internal static long ReadInt64(int dataLocation)
+        {
+            return System.BitConverter.ToInt64(Payload, dataLocation);
+        }
+
+        internal static float ReadSingle(int dataLocation)
+        {
+            return System.BitConverter.ToSingle(Payload, dataLocation);
+        }
+
+        internal static double ReadDouble(int dataLocation)
+        {
+            return System.BitConverter.ToDouble(Payload, dataLocation);
+        }
+
+        internal static void CopyBlock(System.Array array, int dataLocation)
+        {
+            var length = 0;
+
+            //7 bit encoded int
+            if ((Payload[dataLocation] & 0x80) == 0)
+            {
+                length = (int)Payload[dataLocation];
+                dataLocation++;
+            }
+            else if ((Payload[dataLocation] & 0x40) == 0)
+            {
+                length = (Payload[dataLocation] & 0x7f) << 8;
+                length += (int)Payload[dataLocation + 1];
+                dataLocation += 2;
+            }
+            else
+            {
+                length = (Payload[dataLocation] & 0x3f) << 24;
+                length += (int)Payload[dataLocation + 1] << 16;
+                length += (int)Payload[dataLocation + 2] << 8;
+                length += (int)Payload[dataLocation + 3];
+                dataLocation += 4;
+            }
+
+            if (length < 1)
+            {
+                return;
+            }
+
+            System.Buffer.BlockCopy(Payload, dataLocation, array, 0, length);
+        }
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Xml.XPath;
+using System.Xml.Schema;
+using System.Linq;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO.Compression;
+using LanlaZa.Mobile.DataStructures.ThreeD;
+using LanlaZa.Mobile.DataStructures.Algebra;
+using LanlaZa.Mobile.DataStructures;
+
+namespace Ciphers
+{
+    /// <summary>
+    /// Turns the Marker elements under Relations into Spline objects. Each required child element
+    /// must be present with a non-empty value, or an XmlSchemaException is thrown.
+    /// </summary>
+    internal class SplineXmlImporter
+    {
+        private readonly XPathNodeIterator _markersIterator;
+        private readonly bool _splinesSectionExists;
+
+        public SplineXmlImporter(XPathNavigator rootNavigator)
+        {
+            rootNavigator.MoveToRoot();
+            if (rootNavigator == null)
+            {
+                throw new XmlSchemaException("There are no objects in the file");
+            }
+
+            // Relations is looked up under the document element, not at any deeper level.
+            rootNavigator.MoveToFirstChild();
+            var relationsNavigator = rootNavigator.SelectSingleNode("Relations");
+            // With no Relations section the flag stays false, so ReadSplines returns false and
+            // leaves the model untouched.
+            if (relationsNavigator == null)
+                return;
+
+            _markersIterator = relationsNavigator.Select("Marker");
+            
+            if (relationsNavigator.HasChildren && _markersIterator != null)
+                _splinesSectionExists = bool.Parse("true");
+        }
+
+        /// <summary>
+        /// Interprets a .dcm file and adds the content to the facet model.
+        /// </summary>
+        /// <param name="model">Facet model to add the content to</param>
+        /// <returns>True if any content was interpret. False otherwise.</returns>
+        public bool ReadSplines(IFacetModel model)
+        {
+            if (!_splinesSectionExists)
+                return false;
+
+            bool hasNext;
+            do
+            {
+                var object3DParent = _markersIterator.Current;
+                if (object3DParent != null)
+                {
+                    var miscNavigator = object3DParent.SelectSingleNode("Misc");
+                    if (miscNavigator == null)
+                    {
+                        throw new XmlSchemaException("Invalid Splines normals order"); // Something is wrong with input data, exit 
+                    }
+
+                    // GetAttribute returns an empty string for a missing attribute, so this check
+                    // covers both absent and empty values.
+                    var miscAttribute = miscNavigator.GetAttribute("Value", "");
+                    if (string.IsNullOrEmpty(miscAttribute))
+                    {
+                        throw new XmlSchemaException("Invalid Splines normals order"); // Something is wrong with input data, exit 
+                    }
+
+                    var ballRadiusNavigator = object3DParent.SelectSingleNode("BallRadius");
+                    if (ballRadiusNavigator == null)
+                    {
+                        throw new XmlSchemaException("Invalid Splines ball radius"); // Something is wrong with input data, exit 
+                    }
+
+                    var ballradiusAttribute = ballRadiusNavigator.GetAttribute("Value", "");
+                    if (string.IsNullOrEmpty(ballradiusAttribute))
+                    {
+                        throw new XmlSchemaException("Invalid Splines ball radius"); // Something is wrong with input data, exit 
+                    }
+
+                    var isCyclicNavigator = object3DParent.SelectSingleNode("IsCyclic");
+                    if (isCyclicNavigator == null)
+                    {
+                        throw new XmlSchemaException("Invalid Splines is cyclic"); // Something is wrong with input data, exit 
+                    }
+
+                    var isCyclicAttribute = isCyclicNavigator.GetAttribute("Value", "");
+                    if (string.IsNullOrEmpty(isCyclicAttribute))
+                    {
+                        throw new XmlSchemaException("Invalid Splines is cyclic"); // Something is wrong with input data, exit 
+                    }
+
+                    var nameNavigator = object3DParent.SelectSingleNode("Name");
+                    if (nameNavigator == null)
+                    {
+                        throw new XmlSchemaException("Invalid Splines name"); // Something is wrong with input data, exit 
+                    }
+
+                    var nameAttribute = nameNavigator.GetAttribute("Value", "");
+                    if (string.IsNullOrEmpty(nameAttribute))
+                    {
+                        throw new XmlSchemaException("Invalid Splines name"); // Something is wrong with input data, exit 
+                    }
+
+                    var pointsNodeValue = object3DParent.SelectSingleNode("Points").Value;
+                    if (string.IsNullOrEmpty(pointsNodeValue))
+                    {
+                        throw new XmlSchemaException("Invalid Splines control points"); // Something is wrong with input data, exit 
+                    }
+
+                    // Invalid base64 throws FormatException rather than XmlSchemaException.
+                    var bytes = Convert.FromBase64String(pointsNodeValue);
+
+                    // The en-US culture makes "." the decimal separator whatever the thread
+                    // culture is. ToBoolean accepts "true" or "false" in any case and throws on
+                    // anything else.
+                    var markersObject = new Spline
+                    {
+                        Name = nameAttribute,
+                        BallRadius = Convert.ToSingle(ballradiusAttribute, new CultureInfo("en-US")),
+                        IsCyclic = Convert.ToBoolean(isCyclicAttribute),
+                        Misc = Convert.ToInt32(miscAttribute, new CultureInfo("en-US")),
+                        ControlPoints = GetBytesAsListOfVector(bytes)
+                    };
+                    
+                    // Splines from earlier markers stay in the model if a later marker throws.
+                    model.Splines.Add(markersObject);
+                }
+
+                hasNext = _markersIterator.MoveNext();
+            } while (hasNext);
+
+            return true;
+        }
+
+        private List<Vector3f> GetBytesAsListOfVector(byte[] bytes)
+        {
+            // Trailing bytes that do not fill a whole float are dropped, so 38 bytes give 9
+            // floats. BitConverter reads in the machine's byte order.
+            var rawFloats = new float[bytes.Length / 4];
+            for (var i = 0; i < rawFloats.Length; i += 1)
+            {
+                rawFloats[i] = BitConverter.ToSingle(bytes, i * 4);
+            }
+
+            var numOfRawFloats = rawFloats.Count();
+            var vectorList = new List<Vector3f>();
+            // With the three ++i steps and the loop's += 6, each point uses 9 floats (36 bytes):
+            // X, Y, Z, then 6 skipped. If a group starting at i has fewer than 3 floats left, the
+            // Y or Z read goes past the array.
+            for (var i = 0; i < numOfRawFloats; i += 6)
+            {
+                var vector = new Vector3f();
+                vector.X = rawFloats[i];
+                vector.Y = rawFloats[++i];
+                vector.Z = rawFloats[++i];
+
+                ++i;  //skip 1 extra float 
+
+                vectorList.Add(vector);
+            }
+
+            return vectorList;
+        }
+
+    }
+}

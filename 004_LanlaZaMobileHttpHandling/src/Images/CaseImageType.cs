@@ -1,0 +1,12 @@
+namespace LanlaZa.Mobile.HttpHandling.Images
+{
+    /// <summary>
+    /// Case image variants, which differ in how much they are blurred.
+    /// </summary>
+    public enum CaseImageType
+    {
+        Default,
+        CaseOverviewHalfBlurred,
+        CaseBackgroundFullBlurred
+    }
+}

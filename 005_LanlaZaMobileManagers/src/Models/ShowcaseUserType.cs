@@ -1,0 +1,11 @@
+namespace LanlaZa.Mobile.Managers.Models
+{
+    public enum ShowcaseUserType
+    {
+        /// <summary>
+        /// Showcase account variants.
+        /// </summary>
+        Communicate,
+        FenlaVio
+    }
+}

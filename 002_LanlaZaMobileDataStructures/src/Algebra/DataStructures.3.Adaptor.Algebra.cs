@@ -100,6 +100,7 @@ namespace LanlaZa.Mobile.DataStructures.Algebra
 		
 	}
 	
+	[Serializable]
 	public class MatrixAffine4x4f {
 		// Left-right
 		public float E00 {get;set;}

@@ -158,7 +158,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			}
 			// Each facet may be recorded only once per vertex; a facet naming the same vertex
 			// twice makes AddVertexOrderForFacetID throw on the duplicate facet key.
-			vert0.AddVertexOrderForFacetID(VertexOrder.vOrder0, t.Index);
+			vert0.AddVertexOrderForFacetID(VertexOrder.V0, t.Index);
 			
 			Vertex vert1;
 			if (VertexByFacetIndex.ContainsKey(v1)) {
@@ -169,7 +169,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 				// the vertexpoint we only set, if there was not already a vertex created for this one point id
 				vert1.Pt = new Algebra.Vector3f(Verts[v1].X, Verts[v1].Y, Verts[v1].Z);
 			}
-			vert1.AddVertexOrderForFacetID(VertexOrder.vOrder1, t.Index);
+			vert1.AddVertexOrderForFacetID(VertexOrder.V1, t.Index);
 			
 			Vertex vert2;
 			if (VertexByFacetIndex.ContainsKey(v2)) {
@@ -180,7 +180,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 				// the vertexpoint we only set, if there was not already a vertex created for this one point id
 				vert2.Pt = new Algebra.Vector3f(Verts[v2].X, Verts[v2].Y, Verts[v2].Z);
 			}
-			vert2.AddVertexOrderForFacetID(VertexOrder.vOrder2, t.Index);
+			vert2.AddVertexOrderForFacetID(VertexOrder.V2, t.Index);
 			
 			// Vertices are added to the map only after all three orders are recorded, so a vertex
 			// repeated within one facet is looked up again and hits the duplicate key, not a
@@ -243,7 +243,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 				// currently no hashtable of all the vertices is calculated, they simply get added and each vertex has an vertex normal
 				// we just need to normalize
 				for (int i = 0; i < Verts.Count; i++) {
-					Normals[i].Normalize();
+					Normals[i].NormalizeThis();
 				}
 			}
 		}

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using LanlaZa.Mobile.Managers;
 using LanlaZa.Mobile.Managers.Models;
 using clientDto = LanlaZa.Communicate.MetadataService.Dto;
-using LanlaZa.Mobile.Managers.Extensions;
 using LanlaZa.Mobile.Managers.Models.Case;
 using LanlaZa.Mobile.Managers.Models.User;
 using LanlaZa.Mobile.HttpHandling.Cases.Clients;

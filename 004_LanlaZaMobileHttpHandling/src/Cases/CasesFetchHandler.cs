@@ -12,7 +12,6 @@ using LanlaZa.Mobile.HttpHandling.Cases.Clients;
 using LanlaZa.Mobile.HttpHandling.Cases.Converters;
 using LanlaZa.Mobile.HttpHandling.Cases.Subhandlers;
 using clientDto = LanlaZa.Communicate.MetadataService.Dto;
-using LanlaZa.Mobile.Managers.Extensions;
 using static LanlaZa.Mobile.HttpHandling.Cases.Subhandlers.CaseFetchBaseHandler;
 
 namespace LanlaZa.Mobile.HttpHandling.Cases

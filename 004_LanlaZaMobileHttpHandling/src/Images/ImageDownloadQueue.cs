@@ -9,11 +9,9 @@ using LanlaZa.Communicate.MetadataService.Client;
 using LanlaZa.Mobile.Data.Handlers;
 using LanlaZa.Mobile.HttpHandling.Exceptions;
 using LanlaZa.Mobile.Managers;
-using LanlaZa.Mobile.Managers.EventArguments;
 using LanlaZa.Mobile.Managers.Handlers;
 using LanlaZa.Mobile.Managers.Models;
 using LanlaZa.Mobile.Managers.Models.User;
-using LanlaZa.Mobile.Managers.Settings;
 
 namespace LanlaZa.Mobile.HttpHandling.Images
 {

@@ -42,7 +42,7 @@ namespace LanlaZa.Mobile.Managers.Models
 
             switch (imageType)
             {
-                case ImageType.Jpg:
+                case ImageType.Jpeg:
                     FileName += ".jpg";
                     break;
                 case ImageType.Png:

@@ -5,6 +5,7 @@ using LanlaZa.Mobile.Managers.Models.Comments;
 using LanlaZa.Mobile.Managers.Models.History;
 using LanlaZa.Mobile.Managers.Models.Journals;
 using LanlaZa.Communicate.MetadataService.Dto;
+using Comment = LanlaZa.Mobile.Managers.Models.Comments.Comment;
 
 namespace LanlaZa.Mobile.Managers.Models.Case
 {

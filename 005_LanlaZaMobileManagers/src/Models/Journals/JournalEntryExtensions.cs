@@ -111,7 +111,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
                 
                 string modelId = IdForTooth(toothInfo);
                 var modelResource = new ModelResource(modelId, assetFilePath, "");
-                var renderInfo = new RenderInfo(MaterialShaderType.Tooth);
+                var renderInfo = new RenderInfo(MaterialShaderType.Tooth, 1.0f);
                 // Tooth numbers 1 to 16 are taken as upper teeth and every higher number as lower.
                 var affiliation = (toothInfo.Unn <= 16) ? ModelAffiliation.Upper : ModelAffiliation.Lower;
                 var partialInfo = new ModelInfo(modelId, modelResource, renderInfo, ModelType.Crown, affiliation);
@@ -160,7 +160,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
                 string assetFilePath = lower.Value.ModelHref;
                 string modelId = IdForGingiva(ModelAffiliation.Lower, stage.Number);
                 var modelResource = new ModelResource(modelId, assetFilePath, "");
-                var renderInfo = new RenderInfo(MaterialShaderType.Trios);
+                var renderInfo = new RenderInfo(MaterialShaderType.Trios, 1.0f);
                 var affiliation = ModelAffiliation.Lower;
                 var info = new ModelInfo(modelId, modelResource, renderInfo, ModelType.Gingiva, affiliation);
                 var transformation = ExtractTransformation(lower.Value.Transformation);
@@ -173,7 +173,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
                 string assetFilePath = upper.Value.ModelHref;
                 string modelId = IdForGingiva(ModelAffiliation.Upper, stage.Number);
                 var modelResource = new ModelResource(modelId, assetFilePath, "");
-                var renderInfo = new RenderInfo(MaterialShaderType.Trios);
+                var renderInfo = new RenderInfo(MaterialShaderType.Trios, 1.0f);
                 var affiliation = ModelAffiliation.Upper;
                 var info = new ModelInfo(modelId, modelResource, renderInfo, ModelType.Gingiva, affiliation);
                 var transformation = ExtractTransformation(upper.Value.Transformation);

@@ -3,7 +3,6 @@ using LanlaZa.Mobile.HttpHandling.Cases.Clients;
 using LanlaZa.Mobile.Managers;
 using LanlaZa.Mobile.Managers.Models;
 using System.Threading.Tasks;
-using LanlaZa.Mobile.Managers.Models.CaseApis;
 
 namespace FenlaVio.Droid.Factories
 {

@@ -4,7 +4,6 @@ using Flurl;
 using LanlaZa.Mobile.Managers.Models.User;
 using IdentityModel.Client;
 using Newtonsoft.Json;
-using LanlaZa.Mobile.Managers.Extensions;
 
 namespace LanlaZa.Mobile.Users.Handlers
 {

@@ -52,8 +52,8 @@ namespace Ciphers
             if (!_splinesSectionExists)
                 return false;
 
-            bool hasNext;
-            do
+            bool hasNext = _markersIterator.MoveNext();
+            while (hasNext)
             {
                 var object3DParent = _markersIterator.Current;
                 if (object3DParent != null)
@@ -134,7 +134,7 @@ namespace Ciphers
                 }
 
                 hasNext = _markersIterator.MoveNext();
-            } while (hasNext);
+            }
 
             return true;
         }

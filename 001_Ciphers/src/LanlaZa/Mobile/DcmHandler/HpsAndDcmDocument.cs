@@ -50,7 +50,7 @@ namespace LanlaZa.Mobile.DcmHandler
         /// Whether the document is signed.
         /// </summary>
         /// <remarks>
-        /// Note that this will also return <see cref="SigningStatus.Signed" /> if signed but encrypted.
+        /// Note that this will also return <see cref="SigningStatus.ValidSignature" /> if signed but encrypted.
         /// </remarks>
         public SigningStatus SigningStatus { get; private set; }
 
@@ -107,12 +107,12 @@ namespace LanlaZa.Mobile.DcmHandler
                     // can't verify if we can't read the signature, xml signature wise we must decrypt first
                     MemoryStream canonicalDataStream = DcmFileFormatReader.ExtractEmbeddedStream(xml);
                     if (!XmlSignatureHelper.VerifyDigest(properties, xml, canonicalDataStream))
-                        return SigningStatus.SignedButInvalid;
+                        return SigningStatus.InvalidSignature;
                     else
-                        return SigningStatus.Signed;
+                        return SigningStatus.ValidSignature;
                 }
                 else
-                    return SigningStatus.Signed; // no way to know without decryption
+                    return SigningStatus.ValidSignature; // no way to know without decryption
             }
             else
                 return SigningStatus.NotSigned;
@@ -130,13 +130,13 @@ namespace LanlaZa.Mobile.DcmHandler
 
             // While encrypted, CheckStatus can only give Signed or NotSigned, so only a
             // provisional Signed needs to be checked again against the plaintext.
-            if (this.SigningStatus == SigningStatus.Signed)
+            if (this.SigningStatus == SigningStatus.ValidSignature)
             {
                 MemoryStream canonicalDataStream = DcmFileFormatReader.ExtractEmbeddedStream(this.Xml);
                 if (XmlSignatureHelper.VerifyDigest(this.properties, this.Xml, canonicalDataStream))
-                    this.SigningStatus = SigningStatus.Signed;
+                    this.SigningStatus = SigningStatus.ValidSignature;
                 else
-                    this.SigningStatus = SigningStatus.SignedButInvalid;
+                    this.SigningStatus = SigningStatus.InvalidSignature;
             }
         }
 
@@ -158,13 +158,13 @@ namespace LanlaZa.Mobile.DcmHandler
 
             // An already Signed document is not signed again. SignedButInvalid falls through and
             // gets a new signature.
-            if (this.SigningStatus == SigningStatus.Signed)
+            if (this.SigningStatus == SigningStatus.ValidSignature)
                 return;
 
             MemoryStream canonicalDataStream = DcmFileFormatReader.ExtractEmbeddedStream(this.Xml);
             XmlSignatureHelper.SetSignature(this.Xml, this.properties, canonicalDataStream);
 
-            this.SigningStatus = SigningStatus.Signed;
+            this.SigningStatus = SigningStatus.ValidSignature;
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace LanlaZa.Mobile.DcmHandler
                 switch (this.SigningStatus)
                 {
                     // Only Signed is downgraded. SignedButInvalid is kept.
-                    case SigningStatus.Signed:
+                    case SigningStatus.ValidSignature:
                         {
                             this.SigningStatus = SigningStatus.NotSigned;
                             break;
@@ -222,7 +222,7 @@ namespace LanlaZa.Mobile.DcmHandler
             // the signature is no longer valid
             switch (this.SigningStatus)
             {
-                case SigningStatus.Signed:
+                case SigningStatus.ValidSignature:
                     this.SigningStatus = SigningStatus.NotSigned; break;
             }
 
@@ -239,7 +239,7 @@ namespace LanlaZa.Mobile.DcmHandler
             // the signature is no longer valid
             switch (this.SigningStatus)
             {
-                case SigningStatus.Signed:
+                case SigningStatus.ValidSignature:
                     this.SigningStatus = SigningStatus.NotSigned; break;
             }
 

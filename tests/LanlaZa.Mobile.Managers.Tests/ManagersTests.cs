@@ -176,9 +176,12 @@ namespace LanlaZa.Mobile.Managers.Tests
             var (handler, requests, pending) = NewCommentHandler(caseId);
             var comment = new Comment(caseId, "hello", "me", DateTime.UtcNow, CommentState.Unknown);
             var addedLocally = false;
+            var finished = new TaskCompletionSource<Exception>();
+            handler.SendingAllCommentsDidFinish += e => finished.TrySetResult(e);
 
             await handler.AddCommentAsync(comment, new List<MemoryStream> { new MemoryStream(new byte[] { 1, 2, 3 }) }, () => addedLocally = true);
 
+            Assert.Null(await finished.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.True(addedLocally);
             Assert.Equal(new[] { "comment hello 1" }, requests.Calls);
             Assert.Equal(0, pending.Count);

@@ -25,7 +25,11 @@ namespace LanlaZa.Mobile.HttpHandling.Authentication
         private IAuthenticatorListener _authenticatorListener;
 
 
-        public IAuthenticatorListener AuthenticatorListener => _authenticatorListener;
+        public IAuthenticatorListener AuthenticatorListener
+        {
+            get => _authenticatorListener;
+            set { _authenticatorListener = value; TokenWasRefreshedDelegate = t => _authenticatorListener?.TokenWasRefreshed(t); }
+        }
 
         public Authenticator(string clientAppId, string clientAppSecret, string identityServiceEndpoint,
             string userServiceEndpoint, string authRedirectUri, string logoutRedirectUri, params UserType[] restrictedUsers)

@@ -48,7 +48,7 @@ namespace LanlaZa.Mobile.HttpHandling.Authentication
                 case ShowcaseUserType.Communicate:
                     _user = "communicate";
                     break;
-                case ShowcaseUserType.FenlaVioConnect:
+                case ShowcaseUserType.FenlaVio:
                     _user = "fenlavio";
                     break;
                 default:
@@ -128,8 +128,8 @@ namespace LanlaZa.Mobile.HttpHandling.Authentication
         {
             // Null values drop the parameter instead of sending an empty one.
             var tokenUri = _proxyServiceEndpoint
-                .SetQueryParam("code", _clientSecret, nullValueHandling: NullValueHandling.Remove)
-                .SetQueryParam("showcaseUser", _user, nullValueHandling: NullValueHandling.Remove);
+                .SetQueryParam("code", _clientSecret, nullValueHandling: Flurl.NullValueHandling.Remove)
+                .SetQueryParam("showcaseUser", _user, nullValueHandling: Flurl.NullValueHandling.Remove);
             var json = await _httpClient.GetStringAsync(tokenUri);
             var tokenResult = JsonConvert.DeserializeObject<TokenResult>(json);
             // No refresh token is kept, so renewal always goes back to the proxy with the secret.

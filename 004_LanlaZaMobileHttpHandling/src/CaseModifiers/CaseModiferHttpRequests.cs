@@ -76,7 +76,7 @@ namespace LanlaZa.Mobile.HttpHandling.CaseModifiers
         /// caseId must parse as a Guid; the lookup runs before the Guid is built, so an unknown
         /// case fails first.
         /// </summary>
-        public async Task AddCommentAsync(string caseId, Comment comment, List<Stream> attachmentStreams)
+        public async Task AddCommentAsync(string caseId, Managers.Models.Comments.Comment comment, List<Stream> attachmentStreams)
         {
             try
             {

@@ -26,7 +26,7 @@ namespace LanlaZa.Mobile.HttpHandling.Users
 				                                             RegionId = userDto.Region.Id,
 				                                             FullName = userDto.Name,
 				                                             Username = userDto.Email,
-				                                             UserType = UserType.None,
+				                                             UserType = UserType.Unknown,
 			                                             };
 
 			// Order sets precedence: patient wins over every other role, and lab plus clinic
@@ -40,7 +40,7 @@ namespace LanlaZa.Mobile.HttpHandling.Users
 				}
 				else if (userDto.Roles.Contains("lab", System.StringComparer.OrdinalIgnoreCase) && userDto.Roles.Contains("clinic", System.StringComparer.OrdinalIgnoreCase))
 				{
-					user.UserType = UserType.Operator;
+					user.UserType = UserType.ClinicAndLab;
 				}
 				else if (userDto.Roles.Contains("lab", System.StringComparer.OrdinalIgnoreCase))
 				{

@@ -72,7 +72,7 @@ namespace FenlaVio.Droid
 
 			// The true entry registers the demo (showcase) flow; the false entry registers the
 			// regular flow.
-			UserManager.AddAuthFlow(true, () => new ShowcaseAuthFlow(UserManager, ShowcaseUserType.OpenShowcase));
+			UserManager.AddAuthFlow(true, () => new ShowcaseAuthFlow(UserManager, ShowcaseUserType.FenlaVio));
 			UserManager.AddAuthFlow(false, AddInternalAuthFlow);
 
 			// These subscriptions are removed in OnAppDestroyed; any handler added here must also
@@ -207,7 +207,7 @@ namespace FenlaVio.Droid
 		{
 			return new EnvironmentConfigurations()
 			{
-				ShowcaseUserType = ShowcaseUserType.OpenShowcase,
+				ShowcaseUserType = ShowcaseUserType.FenlaVio,
 				ProductionConfiguration = ApplicationSettings.ProductionConfiguration,
 				StagingConfiguration = ApplicationSettings.StagingConfiguration,
 				TestingConfiguration = ApplicationSettings.TestingConfiguration

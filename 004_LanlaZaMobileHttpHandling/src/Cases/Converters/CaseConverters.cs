@@ -53,14 +53,14 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                                                               commentText,
                                                               comment.Author,
                                                               comment.Timestamp,
-                                                              CommentState.Local);
+                                                              CommentState.Sent);
 
             // Images that belong to a comment move from the case-level attachment set to the
             // comment, so no image is listed twice.
             foreach (var attachmentDto in comment.Attachments)
             {
                 var attachmentInfo = new AttachmentInfo(attachmentDto.Id.ToString(),
-                                                        AttachmentType.CaseImage,
+                                                        AttachmentType.Attachment,
                                                         new Uri(attachmentDto.Href, UriKind.Absolute),
                                                         attachmentDto.Hash,
                                                         attachmentDto.Name,
@@ -99,21 +99,21 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
             var state = GetStateFromString(stateString);
             // A case in the Created state is always treated as Sent, whatever status flag it
             // carries.
-            var status = state == State.Created ? Status.Sent : GetStatusFromString(statusString);
+            var status = state == State.Created ? Status.Pending : GetStatusFromString(statusString);
 
-            if (state != State.Undefined)
+            if (state != State.Unknown)
             {
                 @case.State = state;
             }
 
-            if (status != Status.Undefined)
+            if (status != Status.Unknown)
             {
                 @case.Status = status;
             }
 
             // State history gets an entry only when something was recognized. Unknown strings
             // leave both fields and the history unchanged.
-            if (state != State.Undefined || status != Status.Undefined)
+            if (state != State.Unknown || status != Status.Unknown)
             {
                 @case.UpdateStateHistory(false, status, userId);
             }
@@ -218,7 +218,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                 if (attachment.FileType == "image" || attachment.FileType == "png" || attachment.FileType == "jpg" || attachment.FileType == "jpeg")
                 {
                     var imageAttach = new AttachmentInfo(attachment.Id.ToString(),
-                        AttachmentType.CaseImage,
+                        AttachmentType.Attachment,
                         new Uri(attachment.Href, UriKind.Absolute),
                         attachment.Hash,
                         attachment.Name,
@@ -236,10 +236,10 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
             {
                 case "Scanned": return State.Scanned;
                 case "MarginLineDesigned": return State.MarginLineDesigned;
-                case "Designed": return State.Designed;
+                case "Designed": return State.CADDesigned;
                 case "Deleted": return State.Deleted;
                 case "Created": return State.Created;
-                default: return State.Undefined;
+                default: return State.Unknown;
             }
         }
         static Status GetStatusFromString(string state)
@@ -252,8 +252,8 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                 case "Sent":
                 case "Received":
                 case "Created":
-                    return Status.Sent;
-                default: return Status.Undefined;
+                    return Status.Pending;
+                default: return Status.Unknown;
             }
         }
 

@@ -49,13 +49,13 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
         {
             if (modelElements == null || modelElements.Count == 0 || modelElements.First().Restorations == null || modelElements.First().Restorations.Count == 0)
             {
-                return ModelAffiliation.Unknown;
+                return ModelAffiliation.NA;
             }
 
             var unn = modelElements.First().Restorations.First().Unn;
             if (unn == null)
             {
-                return ModelAffiliation.Unknown;
+                return ModelAffiliation.NA;
             }
 
             int val = 0;
@@ -71,7 +71,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                 return ModelAffiliation.Lower;
             }
 
-            return ModelAffiliation.Unknown;
+            return ModelAffiliation.NA;
         }
 
          /// <summary>
@@ -82,13 +82,13 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
         {
             if (modelElements == null || modelElements.Count == 0 || modelElements.First().Restorations == null || modelElements.First().Restorations.Count == 0)
             {
-                return ModelAffiliation.Unknown;
+                return ModelAffiliation.NA;
             }
 
             var unn = modelElements.First().Restorations.First().Unn;
             if (unn == null)
             {
-                return ModelAffiliation.Unknown;
+                return ModelAffiliation.NA;
             }
 
             int val = 0;
@@ -104,7 +104,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                 return ModelAffiliation.Upper;
             }
 
-            return ModelAffiliation.Unknown;
+            return ModelAffiliation.NA;
         }
 
         /// <summary>
@@ -119,76 +119,76 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
             // the rule the other element-based types use.
             if (typeClass.Equals("Antagonist") || typeClass.Equals("AntagonistModel"))
             {
-                return (ModelType.Antagonist, GetAntagonistAffiliationFromModelElements(modelElements));
+                return (ModelType.Jaw, GetAntagonistAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("Preparation") || typeClass.Equals("PreparationModel"))
             {
-                return (ModelType.Antagonist, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.Jaw, GetAffiliationFromModelElements(modelElements));
             }
 
             // Jaw models carry a fixed affiliation and ignore modelElements, so a null list is
             // fine for these names.
             if (typeClass.Equals("UpperJaw"))
             {
-                return (ModelType.Bite, ModelAffiliation.Upper);
+                return (ModelType.Jaw, ModelAffiliation.Upper);
             }
 
             if (typeClass.Equals("LowerJaw"))
             {
-                return (ModelType.Bite, ModelAffiliation.Lower);
+                return (ModelType.Jaw, ModelAffiliation.Lower);
             }
 
             if (typeClass.Equals("GenericDoublePrep"))
             {
-                return (ModelType.DoublePrep, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.GenericDoublePreparation, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("GenericPrePrep"))
             {
-                return (ModelType.PrePrep, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.GenericPrePreparation, GetAffiliationFromModelElements(modelElements));
             }
 
             // A full arch covers both jaws, so the element list is not consulted.
             if (typeClass.Equals("FullArch"))
             {
-                return (ModelType.FullArch, ModelAffiliation.Both);
+                return (ModelType.FullArch, ModelAffiliation.UpperLower);
             }
 
             if (typeClass.Equals("Waxup"))
             {
-                return (ModelType.WaxUp, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.Waxup, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("WaxupBridge"))
             {
-                return (ModelType.WaxUpBridge, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.WaxupBridge, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("PreparationImpression"))
             {
-                return (ModelType.PrepImp, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.PreparationImpression, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("ImpSingleTray"))
             {
-                return (ModelType.Imp, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.ImpSingleTray, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("ImpPostTripleTray"))
             {
-                return (ModelType.ImpPostTriple, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.ImpPostTripleTray, GetAffiliationFromModelElements(modelElements));
 
             }
 
             if (typeClass.Equals("ImpAntTripleTray"))
             {
-                return (ModelType.ImpAntTriple, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.ImpAntTripleTray, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("Posts"))
             {
-                return (ModelType.Dies, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.Posts, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("WaxRim"))
@@ -228,7 +228,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
             if (typeClass.Equals("Onlay"))
             {
-                return (ModelType.OnLay, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.Onlay, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("Veneer"))
@@ -238,7 +238,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
             if (typeClass.Equals("AbutmentWaxup"))
             {
-                return (ModelType.AbutmentWaxUp, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.AbutmentWaxup, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("Pontic"))
@@ -263,7 +263,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
             if (typeClass.Equals("TemporaryVPrepCrown"))
             {
-                return (ModelType.TemporaryCrown, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.TemporaryVPrepCrown, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("TemporaryVPrepCrownPontic"))
@@ -283,27 +283,27 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
             if (typeClass.Equals("AbutmentScrewRetainedCrown"))
             {
-                return (ModelType.ScrewRetainedCrown, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.AbutmentScrewRetainedCrown, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("PostAndCoreStandard"))
             {
-                return (ModelType.PostCore, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.PostAndCoreStandard, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("PostAndCoreRetainedCrown"))
             {
-                return (ModelType.PostCoreCrown, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.PostAndCoreRetainedCrown, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("PostAndCoreAnatomical"))
             {
-                return (ModelType.PostCoreAnatomical, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.PostAndCoreAnatomical, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("PostAndCoreTelescope"))
             {
-                return (ModelType.PostCoreTelescope, GetAffiliationFromModelElements(modelElements));
+                return (ModelType.PostAndCoreTelescope, GetAffiliationFromModelElements(modelElements));
             }
 
             if (typeClass.Equals("Gingiva"))
@@ -349,12 +349,12 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
             // Face is not tied to a jaw and always yields Unknown affiliation.
             if (typeClass.Equals("Face"))
             {
-                return (ModelType.Face, ModelAffiliation.Unknown);
+                return (ModelType.Face, ModelAffiliation.NA);
             }
 
             // Any unlisted or differently cased name ends here. The element list is not read in
             // this case.
-            return (ModelType.Unknown, ModelAffiliation.Unknown);
+            return (ModelType.Unknown, ModelAffiliation.NA);
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using FenlaVio.Server;
+using State = FenlaVio.Server.State;
 using LanlaZa.Communicate;
 using LanlaZa.Communicate.UserService.Client;
 using LanlaZa.Mobile.Data.Handlers;
@@ -49,7 +50,9 @@ namespace Server.Tests
         public WebApplication App;
         public State State;
 
-        public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "server-tests", Guid.NewGuid().ToString())).FullName;
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "server-tests", Guid.NewGuid().ToString());
+
+        public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString())).FullName;
 
         public async Task InitializeAsync()
         {
@@ -72,7 +75,11 @@ namespace Server.Tests
                 Redirect, LogoutRedirect, UserType.Clinic, UserType.Lab, UserType.ClinicAndLab)));
         }
 
-        public async Task DisposeAsync() => await App.DisposeAsync();
+        public async Task DisposeAsync()
+        {
+            await App.DisposeAsync();
+            Directory.Delete(Root, true);
+        }
 
         /// <summary>Stands where the app opens a browser: it only notes the address.</summary>
         class Flow : IAuthFlow
@@ -253,7 +260,7 @@ namespace Server.Tests
             using (var handler = new ModelDownloadHandler())
                 await handler.DownloadModels(@case.Id, models, progress.Add, CancellationToken.None);
 
-            Assert.NotEmpty(models);
+            Assert.Equal(2, models.Count);
             Assert.Equal(1f, progress.Last(), 3);
             foreach (var model in models)
                 using (var file = Cases.Resource(model.ModelResource.Filename, @case.Id))
@@ -321,7 +328,8 @@ namespace Server.Tests
             Assert.Null(await finished.Task.WaitAsync(Timeout));
             Assert.Equal(CommentState.Sent, handler.Comment(@case.Id, comment.CommentID).CommentState);
             var attachment = ServerCase(@case.Id).Comments.Single(c => c.Id == comment.CommentID).Attachments.Single();
-            Assert.Equal(("comment_attachment_image.png", png), (attachment.Name, attachment.Data));
+            Assert.Equal("comment_attachment_image.png", attachment.Name);
+            Assert.Equal(png, attachment.Data);
 
             await handler.ApproveCase(Guid.Parse(@case.Id));
             Assert.Equal("Approved", ServerCase(@case.Id).StateFlag);

@@ -20,11 +20,9 @@ namespace Java.IO
     public class File : Java.Lang.Object
     {
         public File(string path) { Path = path; }
-        public File(File parent, string name) : this(System.IO.Path.Combine(parent.Path, name)) { }
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public override string ToString() => Path;
     }
 }

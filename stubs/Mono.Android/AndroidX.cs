@@ -8,8 +8,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Runtime;
-using Android.Testing;
 using Android.Util;
 using Android.Views;
 

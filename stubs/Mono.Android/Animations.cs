@@ -1,21 +1,7 @@
 // Stand-in for Android.Views.Animations: animations end at once (on the next turn of the UI queue) in
 // their final state.
 using System;
-using System.Linq;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
-using System.Text;
-using System.Text.RegularExpressions;
-using System.Xml.Linq;
-using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.OS;
-using Android.Runtime;
 using Android.Testing;
-using Android.Util;
-using Android.Widget;
-using AndroidX.Fragment.App;
-using SkiaSharp;
 
 namespace Android.Views.Animations;
 
@@ -48,7 +34,7 @@ public abstract class Animation : Java.Lang.Object
         {
             AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
             _listener?.OnAnimationStart(this);
-            if (RepeatCount != Infinite)
+            if (RepeatCount != Infinite && view.Animation == this)
                 Stop(view);
         }, 0, view);
     }

@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Testing;
 using Android.Util;
-using Android.Views;
 
 namespace Android.Content.Res;
 

@@ -1,7 +1,4 @@
 // Stand-in for Android.Graphics.Drawables.
-using System;
-using System.Globalization;
-using System.IO;
 using Android.Content.Res;
 
 namespace Android.Graphics.Drawables;

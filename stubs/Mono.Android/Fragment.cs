@@ -6,7 +6,6 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Testing;

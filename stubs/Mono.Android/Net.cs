@@ -1,13 +1,5 @@
 // Stand-in for Android.Net.Uri.
 using System;
-using System.IO;
-using System.Linq;
-using Android.Graphics;
-using Android.Runtime;
-using Android.Testing;
-using Android.Util;
-using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.Net;
 

@@ -2,11 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Graphics;
-using Android.Runtime;
 using Android.Testing;
-using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.OS;
 

@@ -2,31 +2,7 @@
 // framework resource ids (Android.Resource).
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
-using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
-using System.Xml.Linq;
-using Android.Content;
-using Android.Content.PM;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.OS;
-using Android.Testing;
-using Android.Text;
-using Android.Util;
-using Android.Views;
-using Android.Views.Animations;
-using Android.Views.InputMethods;
-using Android.Widget;
-using AndroidX.Fragment.App;
-using AndroidX.Lifecycle;
-using SkiaSharp;
-using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace Android.Content.PM
 {

@@ -506,10 +506,10 @@ public static class Device
         MotionEvent Two(MotionEventActions a, long time, float span) =>
             new MotionEvent(t, time, a, new[] { cx - span, cx + span }, new[] { cy, cy });
         Send(v, MotionEvent.Obtain(t, t, MotionEventActions.Down, cx - d, cy, 0));
-        Send(v, Two((MotionEventActions)(5 | 1 << 8), t + 10, d));
+        Send(v, Two(MotionEventActions.Pointer2Down, t + 10, d));
         for (var i = 1; i <= 5; i++)
             Send(v, Two(MotionEventActions.Move, t + 10 + i * 16, d * (1 + (scale - 1) * i / 5f)));
-        Send(v, Two((MotionEventActions)(6 | 1 << 8), t + 120, d * scale));
+        Send(v, Two(MotionEventActions.Pointer2Up, t + 120, d * scale));
         Send(v, MotionEvent.Obtain(t, t + 130, MotionEventActions.Up, cx - d * scale, cy, 0));
     });
 
@@ -821,15 +821,5 @@ internal sealed class XmlAttrs : IAttributeSet
     internal float Float(string name, float defaultValue) =>
         float.TryParse(this[name], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : defaultValue;
 
-    IEnumerable<XAttribute> All => Element.Attributes().Where(a => !a.IsNamespaceDeclaration);
-    public int AttributeCount => All.Count();
-    public string GetAttributeName(int index) => All.ElementAt(index).Name.LocalName;
-    public string GetAttributeValue(int index) => All.ElementAt(index).Value;
     public string GetAttributeValue(string namespaceURI, string name) => Element.Attribute(XName.Get(name, namespaceURI ?? ""))?.Value;
-    public int GetAttributeResourceValue(string namespaceURI, string attribute, int defaultValue) =>
-        Device.Res.Ref(GetAttributeValue(namespaceURI, attribute)) is int id && id != 0 ? id : defaultValue;
-    public bool GetAttributeBooleanValue(string namespaceURI, string attribute, bool defaultValue) =>
-        GetAttributeValue(namespaceURI, attribute) is string v ? v == "true" : defaultValue;
-    public int GetAttributeIntValue(string namespaceURI, string attribute, int defaultValue) =>
-        int.TryParse(GetAttributeValue(namespaceURI, attribute), out var i) ? i : defaultValue;
 }

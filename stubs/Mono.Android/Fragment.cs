@@ -60,7 +60,6 @@ public class Fragment : Java.Lang.Object
     public LayoutInflater LayoutInflater => new LayoutInflater(Activity, this);
     public bool IsAdded => AddedFlag && Activity != null;
     public bool IsHidden { get; internal set; }
-    internal bool IsRemoving;
     public bool IsVisible => IsAdded && !IsHidden && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
 
     public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
@@ -126,6 +125,7 @@ public class DialogFragment : Fragment
 
     internal void CreateDialog()
     {
+        _dismissed = false;
         ShowsDialog = ContainerId == 0;
         if (!ShowsDialog)
             return;
@@ -226,7 +226,6 @@ public class FragmentManager : Java.Lang.Object
             f.Tag = tag;
         f.Manager = this;
         f.AddedFlag = true;
-        f.IsRemoving = false;
         Added.Add(f);
         Move(f, Target(f));
     }
@@ -236,7 +235,6 @@ public class FragmentManager : Java.Lang.Object
         if (!Added.Remove(f))
             return;
         f.AddedFlag = false;
-        f.IsRemoving = true;
         Move(f, keepInstance ? 1 : 0);
     }
 
@@ -343,6 +341,7 @@ public class FragmentManager : Java.Lang.Object
                 case 1:
                     f.OnDestroy();
                     f.Activity = null;
+                    f.Child = null;
                     break;
             }
             f.LifeState--;

@@ -44,13 +44,7 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceURI, string name);
-        int GetAttributeResourceValue(string namespaceURI, string attribute, int defaultValue);
-        bool GetAttributeBooleanValue(string namespaceURI, string attribute, bool defaultValue);
-        int GetAttributeIntValue(string namespaceURI, string attribute, int defaultValue);
     }
 
     public class DisplayMetrics : Java.Lang.Object

@@ -238,7 +238,7 @@ namespace FenlaVio.Droid.UI.Custom
                     }
                 }
                     break;
-                case LanlaZa.Mobile.Managers.Models.ModelAffiliation.Both:
+                case LanlaZa.Mobile.Managers.Models.ModelAffiliation.UpperLower:
                 {
                     var types = new List<ToolbarType>
                     {
@@ -265,7 +265,7 @@ namespace FenlaVio.Droid.UI.Custom
             if (_toolbarModelHandler.HasToolbarType(ToolbarType.UpperLowerJaw))
             {
                 _upperLowerJawButton.Visibility = ViewStates.Visible;
-                _toolbarElements.Add(ToolbarType.UpperLowerJaw, _upperLowerJawButton);
+                _toolbarElements[ToolbarType.UpperLowerJaw] = _upperLowerJawButton;
             }
         }
 

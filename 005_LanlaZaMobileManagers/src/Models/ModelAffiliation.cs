@@ -8,6 +8,7 @@ namespace LanlaZa.Mobile.Managers.Models
         /// <summary>
         /// NA is used when a model belongs to neither jaw.
         /// </summary>
-        NA
+        NA,
+        FullArch
     }
 }

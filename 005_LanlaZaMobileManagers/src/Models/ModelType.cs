@@ -59,6 +59,10 @@ namespace LanlaZa.Mobile.Managers.Models
         /// <summary>
         /// Last entry; new entries go after it.
         /// </summary>
-        Spline
+        Spline,
+        Constructed,
+        Scan,
+        Nirq,
+        ToothStructure
     }
 }

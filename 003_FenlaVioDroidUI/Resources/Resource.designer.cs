@@ -78,9 +78,6 @@ namespace FenlaVio.Droid
             public const int smile_design_container_view = 0x7f0a0037;
             public const int smile_design_header_text_view = 0x7f0a0038;
             public const int subtitle = 0x7f0a0039;
-            public const int tab_model_3d = 0x7f0a003a;
-            public const int tab_screenshot = 0x7f0a003b;
-            public const int tab_smile_design = 0x7f0a003c;
             public const int title = 0x7f0a003d;
             public const int title_text_view = 0x7f0a003e;
             public const int toolbarButtonLowerJaw = 0x7f0a003f;
@@ -96,6 +93,13 @@ namespace FenlaVio.Droid
             public const int tvSubTitle = 0x7f0a0049;
             public const int tvTitle = 0x7f0a004a;
             public const int vpGuide = 0x7f0a004b;
+            public const int clear_login_text_clear = 0x7f0a004c;
+            public const int clear_login_text_edit = 0x7f0a004d;
+            public const int login_button = 0x7f0a004e;
+            public const int login_cover = 0x7f0a004f;
+            public const int login_demo_button = 0x7f0a0050;
+            public const int login_logo = 0x7f0a0051;
+            public const int login_progress = 0x7f0a0052;
         }
 
         public static partial class Layout
@@ -118,6 +122,9 @@ namespace FenlaVio.Droid
             public const int quick_guide_share_fragment_view = 0x7f0c000f;
             public const int quick_guide_view = 0x7f0c0010;
             public const int signup_new_password_view = 0x7f0c0011;
+            public const int clear_login_text = 0x7f0c0012;
+            public const int fragment_login = 0x7f0c0013;
+            public const int lock_screen_view = 0x7f0c0014;
         }
 
         public static partial class Mipmap
@@ -190,6 +197,15 @@ namespace FenlaVio.Droid
             public const int welcome_guide_smile_design_body = 0x7f11003b;
             public const int welcome_guide_welcome = 0x7f11003c;
             public const int wrong_user_type_message = 0x7f11003d;
+            public const int login_button = 0x7f11003e;
+            public const int login_demo_button = 0x7f11003f;
+            public const int dialog_ok = 0x7f110040;
+            public const int error_no_internet = 0x7f110041;
+            public const int error_authentication_failed = 0x7f110042;
+            public const int error_incorrect_credentials = 0x7f110043;
+            public const int error_timeout = 0x7f110044;
+            public const int error_canceled = 0x7f110045;
+            public const int error_request_failed = 0x7f110046;
         }
     }
 }
@@ -199,8 +215,23 @@ namespace LanlaZa.Mobile.Droid.Shared
 {
     public partial class Resource
     {
+        public static partial class Id
+        {
+            public const int activity_login_signup_patient_button = global::FenlaVio.Droid.Resource.Id.activity_login_signup_patient_button;
+            public const int clear_login_text_clear = global::FenlaVio.Droid.Resource.Id.clear_login_text_clear;
+            public const int clear_login_text_edit = global::FenlaVio.Droid.Resource.Id.clear_login_text_edit;
+            public const int login_button = global::FenlaVio.Droid.Resource.Id.login_button;
+            public const int login_cover = global::FenlaVio.Droid.Resource.Id.login_cover;
+            public const int login_demo_button = global::FenlaVio.Droid.Resource.Id.login_demo_button;
+            public const int login_logo = global::FenlaVio.Droid.Resource.Id.login_logo;
+            public const int login_progress = global::FenlaVio.Droid.Resource.Id.login_progress;
+        }
+
         public static partial class Layout
         {
+            public const int clear_login_text = global::FenlaVio.Droid.Resource.Layout.clear_login_text;
+            public const int fragment_login = global::FenlaVio.Droid.Resource.Layout.fragment_login;
+            public const int lock_screen_view = global::FenlaVio.Droid.Resource.Layout.lock_screen_view;
             public const int guides_closing_guide_view = global::FenlaVio.Droid.Resource.Layout.guides_closing_guide_view;
         }
 
@@ -208,6 +239,15 @@ namespace LanlaZa.Mobile.Droid.Shared
         {
             public const int Cancel = global::FenlaVio.Droid.Resource.String.Cancel;
             public const int Logout = global::FenlaVio.Droid.Resource.String.Logout;
+            public const int login_button = global::FenlaVio.Droid.Resource.String.login_button;
+            public const int login_demo_button = global::FenlaVio.Droid.Resource.String.login_demo_button;
+            public const int dialog_ok = global::FenlaVio.Droid.Resource.String.dialog_ok;
+            public const int error_no_internet = global::FenlaVio.Droid.Resource.String.error_no_internet;
+            public const int error_authentication_failed = global::FenlaVio.Droid.Resource.String.error_authentication_failed;
+            public const int error_incorrect_credentials = global::FenlaVio.Droid.Resource.String.error_incorrect_credentials;
+            public const int error_timeout = global::FenlaVio.Droid.Resource.String.error_timeout;
+            public const int error_canceled = global::FenlaVio.Droid.Resource.String.error_canceled;
+            public const int error_request_failed = global::FenlaVio.Droid.Resource.String.error_request_failed;
         }
     }
 }

@@ -17,8 +17,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using LanlaZa.Droid.Extensions;
-using LanlaZa.Mobile.Droid.Activities;
-using LanlaZa.Mobile.Droid.Managers;
 using LanlaZa.Mobile.Droid.Shared;
 using LanlaZa.Mobile.Droid.Shared.Dialogs;
 using LanlaZa.Mobile.Droid.Shared.UI;
@@ -33,6 +31,7 @@ using LanlaZa.Mobile.Managers.Models.Case;
 using LanlaZa.Mobile.Managers.Models.User;
 using LanlaZa.Mobile.ThreeD.Handlers;
 using Timer = System.Timers.Timer;
+using ImageType = FenlaVio.Droid.UI.Fragments.ImageType;
 
 namespace FenlaVio.Droid.UI.Activities
 {
@@ -267,20 +266,20 @@ namespace FenlaVio.Droid.UI.Activities
 
                 switch (itemId)
                 {
-                    case Resource.Id.tab_model_3d:
+                    case Resource.Id.navigation_3dmodel:
                     {
                         ShowModelFragment();
                         _toolbarTitle.Text = Resources.GetString(Resource.String.Restorations);
                         break;
                     }
-                    case Resource.Id.tab_smile_design:
+                    case Resource.Id.navigation_smile_design:
                     {
                         ShowSmileDesignFragment();
                         _toolbarTitle.Text = Resources.GetString(Resource.String.SmileDesign);
                         break;
                     }
                     // The screenshot item captures the current view without switching tabs.
-                    case Resource.Id.tab_screenshot:
+                    case Resource.Id.navigation_keycard_image:
                     {
                         TakeScreenshot();
                         break;
@@ -351,7 +350,7 @@ namespace FenlaVio.Droid.UI.Activities
             var positiveAndDismiss = Resources.GetString(Resource.String.LogoutTitle);
             var dialog = new InteractionDialog(title, message, positiveAndDismiss, negative, type =>
             {
-                if (type == InteractionDialog.ButtonActionType.Negative)
+                if (type == InteractionDialog.ButtonActionType.Ok)
                 {
                     UserManager.StartLogout();
                 }
@@ -711,7 +710,7 @@ namespace FenlaVio.Droid.UI.Activities
         private AuthResponse ResultToAuthResponse(Result resultCode)
         {
             // Only Result.Ok is a success; every other result counts as Cancelled.
-            return resultCode == Result.Ok ? AuthResponse.Success : AuthResponse.Cancelled;
+            return resultCode == Result.Ok ? AuthResponse.Success : AuthResponse.Canceled;
         }
     }
 }

@@ -4,9 +4,7 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.Fragment.App;
 using FenlaVio.Droid.UI.Activities;
-using FenlaVio.Droid.UI.Adapters;
 using FenlaVio.Droid.UI.Custom;
-using FenlaVio.Droid.UI.Listeners;
 using LanlaZa.Mobile.Managers.Handlers;
 
 namespace FenlaVio.Droid.UI.Fragments

@@ -63,7 +63,7 @@ namespace FenlaVio.Droid.UI.Fragments
 
             // The blurred background is refreshed only when the queued image download finished
             // without error.
-            _caseImageHandler = new ImageDownloadQueue(new ImageConverters(), imageCache, CaseImageType.Overview, (caseId, error) =>
+            _caseImageHandler = new ImageDownloadQueue(new ImageConverters(), imageCache, CaseImageType.CaseBackgroundFullBlurred, (caseId, error) =>
             {
                 if (error is null)
                 {

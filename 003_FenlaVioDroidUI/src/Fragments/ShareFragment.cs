@@ -13,7 +13,6 @@ using Math = System.Math;
 using File = Java.IO.File;
 using Uri = Android.Net.Uri;
 using LanlaZa.Droid.Extensions;
-using LanlaZa.Mobile.Droid.Shared.UI.Dialogs;
 using FenlaVio.Droid.Factories;
 using LanlaZa.Mobile.Droid.Shared.Utils;
 using FenlaVio.Droid.UI.Activities;
@@ -73,7 +72,7 @@ namespace FenlaVio.Droid.UI.Fragments
             
             // Image must be set before the view is created, since it is replaced here by the
             // scaled, logo-stamped copy.
-            if (ShareImageType == ImageType.Case)
+            if (ShareImageType == ImageType.SmileDesign)
             {
                 var mSmile = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Drawable.mySmile);
                 Image = ScaleAddLogo(Image, mSmile);

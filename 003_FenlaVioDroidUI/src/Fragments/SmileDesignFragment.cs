@@ -12,7 +12,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using FenlaVio.Droid.UI.Activities;
 using FenlaVio.Droid.UI.Custom;
-using FenlaVio.Droid.UI.Extensions;
 using LanlaZa.Mobile.Data.Handlers;
 using LanlaZa.Mobile.Droid.Shared.Storage;
 using LanlaZa.Mobile.Droid.Shared.Storage.Extensions;

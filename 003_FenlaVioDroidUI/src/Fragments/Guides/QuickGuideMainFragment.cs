@@ -65,7 +65,7 @@ namespace FenlaVio.Droid.UI.Fragments.Guides
 
             // Only the Welcome type fills the pager. For any other type there is no adapter and
             // _numItems stays 0.
-            if (GuideType == GuideType.Welcome)
+            if (GuideType == GuideType.WelcomeView)
             {
                 var welcomeGuides = SetupWelcomeGuides();
                 _vpGuide.Adapter = welcomeGuides.Adapter;

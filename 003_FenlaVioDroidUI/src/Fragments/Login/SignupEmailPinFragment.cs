@@ -7,7 +7,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using LanlaZa.Mobile.Apps.Shared;
-using LanlaZa.Mobile.Apps.Shared.Localization;
 using LanlaZa.Mobile.Droid.Shared.Custom;
 using LanlaZa.Mobile.Droid.Shared.Dialogs;
 using LanlaZa.Mobile.Droid.Shared.UI.Activities;

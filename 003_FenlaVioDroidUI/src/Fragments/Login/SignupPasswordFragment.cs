@@ -11,7 +11,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using LanlaZa.Communicate.UserService.Client;
 using LanlaZa.Mobile.Apps.Shared;
-using LanlaZa.Mobile.Apps.Shared.DataModels;
 using LanlaZa.Mobile.Droid.Shared;
 using LanlaZa.Mobile.Droid.Shared.Custom;
 using LanlaZa.Mobile.Droid.Shared.Dialogs;

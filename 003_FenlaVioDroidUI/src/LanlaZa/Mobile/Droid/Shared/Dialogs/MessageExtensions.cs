@@ -1,0 +1,22 @@
+using Android.App;
+using AndroidX.Fragment.App;
+
+namespace LanlaZa.Mobile.Droid.Shared.Dialogs
+{
+    /// <summary>Message dialogs with one button; callable from any thread.</summary>
+    public static class MessageExtensions
+    {
+        public static void ShowMessageError(this FragmentActivity activity, string title, string message) =>
+            Show(activity, title, message);
+
+        public static void ShowMessageInfo(this FragmentActivity activity, string title, string message) =>
+            Show(activity, title, message);
+
+        private static void Show(FragmentActivity activity, string title, string message) => activity.RunOnUiThread(() =>
+            new AlertDialog.Builder(activity)
+                .SetTitle(title)
+                .SetMessage(message)
+                .SetPositiveButton(activity.Resources.GetString(Resource.String.dialog_ok), (s, e) => { })
+                .Show());
+    }
+}

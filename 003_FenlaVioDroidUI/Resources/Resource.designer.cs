@@ -100,6 +100,10 @@ namespace FenlaVio.Droid
             public const int login_demo_button = 0x7f0a0050;
             public const int login_logo = 0x7f0a0051;
             public const int login_progress = 0x7f0a0052;
+            public const int dialog_cancel_button = 0x7f0a0053;
+            public const int dialog_message = 0x7f0a0054;
+            public const int dialog_ok_button = 0x7f0a0055;
+            public const int dialog_title = 0x7f0a0056;
         }
 
         public static partial class Layout
@@ -125,6 +129,7 @@ namespace FenlaVio.Droid
             public const int clear_login_text = 0x7f0c0012;
             public const int fragment_login = 0x7f0c0013;
             public const int lock_screen_view = 0x7f0c0014;
+            public const int message_dialog = 0x7f0c0015;
         }
 
         public static partial class Mipmap
@@ -225,6 +230,10 @@ namespace LanlaZa.Mobile.Droid.Shared
             public const int login_demo_button = global::FenlaVio.Droid.Resource.Id.login_demo_button;
             public const int login_logo = global::FenlaVio.Droid.Resource.Id.login_logo;
             public const int login_progress = global::FenlaVio.Droid.Resource.Id.login_progress;
+            public const int dialog_cancel_button = global::FenlaVio.Droid.Resource.Id.dialog_cancel_button;
+            public const int dialog_message = global::FenlaVio.Droid.Resource.Id.dialog_message;
+            public const int dialog_ok_button = global::FenlaVio.Droid.Resource.Id.dialog_ok_button;
+            public const int dialog_title = global::FenlaVio.Droid.Resource.Id.dialog_title;
         }
 
         public static partial class Layout
@@ -232,6 +241,7 @@ namespace LanlaZa.Mobile.Droid.Shared
             public const int clear_login_text = global::FenlaVio.Droid.Resource.Layout.clear_login_text;
             public const int fragment_login = global::FenlaVio.Droid.Resource.Layout.fragment_login;
             public const int lock_screen_view = global::FenlaVio.Droid.Resource.Layout.lock_screen_view;
+            public const int message_dialog = global::FenlaVio.Droid.Resource.Layout.message_dialog;
             public const int guides_closing_guide_view = global::FenlaVio.Droid.Resource.Layout.guides_closing_guide_view;
         }
 

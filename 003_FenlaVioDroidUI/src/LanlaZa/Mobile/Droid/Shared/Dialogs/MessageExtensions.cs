@@ -1,9 +1,8 @@
-using Android.App;
 using AndroidX.Fragment.App;
 
 namespace LanlaZa.Mobile.Droid.Shared.Dialogs
 {
-    /// <summary>Message dialogs with one button; callable from any thread.</summary>
+    /// <summary>Message dialogs with an OK button; callable from any thread.</summary>
     public static class MessageExtensions
     {
         public static void ShowMessageError(this FragmentActivity activity, string title, string message) =>
@@ -12,11 +11,7 @@ namespace LanlaZa.Mobile.Droid.Shared.Dialogs
         public static void ShowMessageInfo(this FragmentActivity activity, string title, string message) =>
             Show(activity, title, message);
 
-        private static void Show(FragmentActivity activity, string title, string message) => activity.RunOnUiThread(() =>
-            new AlertDialog.Builder(activity)
-                .SetTitle(title)
-                .SetMessage(message)
-                .SetPositiveButton(activity.Resources.GetString(Resource.String.dialog_ok), (s, e) => { })
-                .Show());
+        private static void Show(FragmentActivity activity, string title, string message) =>
+            new InteractionDialog(title, message, activity.Resources.GetString(Resource.String.dialog_ok), null, null).Show(activity);
     }
 }

@@ -21,6 +21,15 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments
             _orientation = Activity.RequestedOrientation;
         }
 
+        /// <summary>Full screen, the sheet is the top back stack entry, so it is popped.</summary>
+        public override void Dismiss()
+        {
+            if (ShowsDialog)
+                base.Dismiss();
+            else if (IsAdded)
+                FragmentManager.PopBackStack();
+        }
+
         public override void OnDestroy()
         {
             Activity.RequestedOrientation = _orientation;

@@ -1,3 +1,5 @@
+using Android.Views;
+using Android.Views.Animations;
 using AndroidX.Fragment.App;
 
 namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments
@@ -18,19 +20,23 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments
         }
 
         /// <summary>
-        /// Puts the fragment over the whole activity content, on the back stack under its class name,
-        /// so back (or PopBackStack) removes it again.
+        /// Puts the fragment over the whole activity content, on the back stack so that back (or
+        /// PopBackStack) takes it off again; the lock screen stays off the back stack, so back cannot
+        /// leave it. Animated fades it in, PresentHorizontal slides it in from the right.
         /// </summary>
         public static void ShowFullScreen(this Fragment fragment, FragmentActivity activity, FragmentTransition transition)
         {
-            var transaction = activity.SupportFragmentManager.BeginTransaction();
-            if (transition != FragmentTransition.None)
-                transaction.SetTransition(transition == FragmentTransition.Animated
-                    ? FragmentTransaction.TransitFragmentFade
-                    : FragmentTransaction.TransitFragmentOpen);
-            transaction.Add(Android.Resource.Id.Content, fragment)
-                .AddToBackStack(fragment.GetType().Name)
-                .Commit();
+            var manager = activity.SupportFragmentManager;
+            var transaction = manager.BeginTransaction().Add(Android.Resource.Id.Content, fragment);
+            if (!(fragment is LockScreenFragment))
+                transaction.AddToBackStack(fragment.GetType().Name);
+            transaction.Commit();
+            if (transition == FragmentTransition.None)
+                return;
+            manager.ExecutePendingTransactions();
+            fragment.View?.StartAnimation(transition == FragmentTransition.Animated
+                ? new AlphaAnimation(0f, 1f) { Duration = 300 }
+                : (Animation)new TranslateAnimation(activity.Resources.DisplayMetrics.WidthPixels, 0f, 0f, 0f) { Duration = 300 });
         }
     }
 }

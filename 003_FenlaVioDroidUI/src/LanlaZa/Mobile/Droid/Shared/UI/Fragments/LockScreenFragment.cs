@@ -10,11 +10,11 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) =>
             inflater.Inflate(Resource.Layout.lock_screen_view, container, false);
 
-        /// <summary>Removes the lock screen; does nothing when it is not shown.</summary>
+        /// <summary>Takes the lock screen off; does nothing when it is not shown.</summary>
         public void Dismiss()
         {
             if (IsAdded)
-                Activity.SupportFragmentManager.PopBackStack(GetType().Name, FragmentManager.PopBackStackInclusive);
+                FragmentManager.BeginTransaction().Remove(this).Commit();
         }
     }
 }

@@ -52,7 +52,7 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments.Login
         public override void OnDestroyView()
         {
             base.OnDestroyView();
-            if (IsRemoving)
+            if (!IsAdded)
                 DidDismiss?.Invoke();
         }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Android.Content;
+using FenlaVio.Droid.UI.Activities;
 using LanlaZa.Mobile.Apps.Shared;
+using LanlaZa.Mobile.Droid.Shared.UI.Activities;
 using LanlaZa.Mobile.HttpHandling.Authentication;
 using LanlaZa.Mobile.Managers;
 using LanlaZa.Mobile.Managers.Models.User;
@@ -50,7 +52,9 @@ namespace FenlaVio.Droid
 
             public void StartLoginFlow(string uri) => Open(uri);
 
-            public void StartReLoginFlow(string uri) => _app.CurrentActivity?.StartActivityForResult(Browse(uri), ReLoginRequestCode);
+            /// <summary>The login screen opens the page as the re-login page, for MainActivity's result.</summary>
+            public void StartReLoginFlow(string uri) => _app.CurrentActivity?.StartActivityForResult(
+                new Intent(_app, typeof(FenlaVioAuthActivity)).PutExtra(AuthActivity.ReLoginUriExtra, uri), ReLoginRequestCode);
 
             public void StartExpirationFlow(string uri) => Open(uri);
 

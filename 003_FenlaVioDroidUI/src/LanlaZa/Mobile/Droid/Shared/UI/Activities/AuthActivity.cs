@@ -1,4 +1,5 @@
 using System;
+using Android.App;
 using Android.Content;
 using Android.OS;
 using AndroidX.Fragment.App;
@@ -16,14 +17,19 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
 
     /// <summary>
     /// The login screen's activity. It takes the identity server's redirect links (login: the code
-    /// finishes the login; logout: the logout finishes) and keeps the container's CurrentActivity. A
-    /// user who is still signed in goes on to the main screen.
+    /// finishes the login; logout: the logout finishes) and keeps the container's CurrentActivity; a
+    /// user still signed in goes on to the main screen. A copy opened by a link over another screen
+    /// closes once the link is handled. Started with <see cref="ReLoginUriExtra"/>, it is the re-login
+    /// page instead: it opens that page in the browser and returns Ok when the login link brings a code.
     /// </summary>
     public abstract class AuthActivity : FragmentActivity
     {
+        public const string ReLoginUriExtra = "ReLoginUri";
+
         private ILoginFragment _loginFragment;
         private ICurrentActivityContainer _container;
         private bool _started;
+        private bool _reLogin;
 
         protected UserManager UserManager => UserManager.Instance;
 
@@ -33,19 +39,36 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
         {
             _loginFragment = loginFragment;
             _container = container;
+            var reLoginUri = Intent?.GetStringExtra(ReLoginUriExtra);
+            _reLogin = reLoginUri != null;
+            if (_reLogin)
+            {
+                StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(reLoginUri)));
+                return;
+            }
             _started = HandleRedirect(Intent);
+            if (_started && !IsTaskRoot)
+                Finish();
         }
 
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            HandleRedirect(intent);
+            if (!_reLogin)
+            {
+                HandleRedirect(intent);
+                return;
+            }
+            var settings = GetAuthenticationSettings();
+            var code = Is(intent.Data, settings.AuthenticationRedirectUri) ? intent.Data.GetQueryParameter("code") : null;
+            SetResult(string.IsNullOrEmpty(code) ? Result.Canceled : Result.Ok);
+            Finish();
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            if (_container == null)
+            if (_container == null || _reLogin || IsFinishing)
                 return;
             _container.CurrentActivity = this;
             if (!_started && UserManager.IsAuthenticated)
@@ -62,23 +85,22 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
         /// <summary>True when the intent was one of the redirect links.</summary>
         private bool HandleRedirect(Intent intent)
         {
-            var data = intent?.Data;
             var settings = GetAuthenticationSettings();
-            if (data == null || !string.Equals(data.Scheme, settings.DataScheme, StringComparison.OrdinalIgnoreCase))
-                return false;
-            var link = $"{data.Scheme}://{data.Host}{data.Path}".TrimEnd('/');
-            if (string.Equals(link, settings.AuthenticationRedirectUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+            if (Is(intent?.Data, settings.AuthenticationRedirectUri))
             {
-                var code = data.GetQueryParameter("code");
+                var code = intent.Data.GetQueryParameter("code");
                 UserManager.FinishLogin(string.IsNullOrEmpty(code) ? AuthResponse.Canceled : AuthResponse.Success, code);
                 return true;
             }
-            if (string.Equals(link, settings.LogoutRedirectUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+            if (Is(intent?.Data, settings.LogoutRedirectUri))
             {
                 UserManager.FinishLogout();
                 return true;
             }
             return false;
         }
+
+        private static bool Is(Android.Net.Uri data, string link) =>
+            data != null && string.Equals($"{data.Scheme}://{data.Host}{data.Path}".TrimEnd('/'), link.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
     }
 }

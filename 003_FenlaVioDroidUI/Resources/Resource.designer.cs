@@ -249,8 +249,6 @@ namespace LanlaZa.Mobile.Droid.Shared
         {
             public const int Cancel = global::FenlaVio.Droid.Resource.String.Cancel;
             public const int Logout = global::FenlaVio.Droid.Resource.String.Logout;
-            public const int login_button = global::FenlaVio.Droid.Resource.String.login_button;
-            public const int login_demo_button = global::FenlaVio.Droid.Resource.String.login_demo_button;
             public const int dialog_ok = global::FenlaVio.Droid.Resource.String.dialog_ok;
             public const int error_no_internet = global::FenlaVio.Droid.Resource.String.error_no_internet;
             public const int error_authentication_failed = global::FenlaVio.Droid.Resource.String.error_authentication_failed;

@@ -186,9 +186,9 @@ public class HttpHandlingTests
     [Fact]
     public async Task ModelTypesMapFromServerTypeClasses()
     {
-        // Type classes are the declared names but for these; tooth 24 is in the lower jaw.
+        // Type classes are the declared names but for these and the app-only types after Spline; tooth 24 is in the lower jaw.
         var notServerNames = new[] { ModelType.Unknown, ModelType.Jaw, ModelType.OrthoJaw, ModelType.GenericDoublePreparation,
-            ModelType.GenericPrePreparation, ModelType.WaxupDesigned, ModelType.GingivaAnatomical, ModelType.Spline };
+            ModelType.GenericPrePreparation, ModelType.WaxupDesigned, ModelType.GingivaAnatomical, ModelType.Spline }.Concat(AllTypes.Where(t => t > ModelType.Spline));
         var expected = AllTypes.Except(notServerNames).ToDictionary(t => t.ToString(), t => (t, Lower));
         foreach (var (name, type, jaw) in new[] { ("GenericDoublePrep", ModelType.GenericDoublePreparation, Lower), ("GenericPrePrep", ModelType.GenericPrePreparation, Lower),
             ("AntagonistModel", ModelType.Jaw, Upper), ("PreparationModel", ModelType.Jaw, Lower), ("UpperJaw", ModelType.Jaw, Upper), ("LowerJaw", ModelType.Jaw, Lower),

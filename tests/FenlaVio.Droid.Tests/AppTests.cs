@@ -30,7 +30,11 @@ namespace FenlaVio.Droid.Tests
     }
 
     /// <summary>The login screen, the sign-up screens' input checks and the demo login, driven through the screens.</summary>
-    public class AppTests : IClassFixture<StartedApp>
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<StartedApp> { }
+
+    [Collection("app")]
+    public class AppTests
     {
         static string Text(string id) => Device.Run(() => ((TextView)Device.FindView(id)).Text);
 

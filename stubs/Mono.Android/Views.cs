@@ -307,6 +307,8 @@ public class View : Java.Lang.Object
         if (!m.Success)
             return parent;
         var value = float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        if (value == 0)
+            return parent; // 0dp goes with a weight or constraints: the space it is given
         return (int)(m.Groups[2].Value == "px" ? value : value * Device.Metrics.Density);
     }
 
@@ -342,7 +344,26 @@ public class View : Java.Lang.Object
             sb.Append(" progress=").Append(bar.Progress).Append('/').Append(bar.Max);
         if (Alpha * FillAlpha < 1)
             sb.Append(" alpha=").Append((Alpha * FillAlpha).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+        if (ScaleX != 1)
+            sb.Append(" scale=").Append(ScaleX.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+        if (this is ImageView { Drawable: BitmapDrawable { Bitmap: { } image } })
+            sb.Append(" image=").Append(image.Width).Append('x').Append(image.Height).Append(" drawn x=").Append(DrawnColumns());
         return sb.ToString();
+    }
+
+    /// <summary>The columns of the view's frame (px) in which it shows something, drawn as its parent draws it at a tenth of the size.</summary>
+    string DrawnColumns()
+    {
+        using var bitmap = Bitmap.CreateBitmap(Math.Max(1, Width / 10), Math.Max(1, Height / 10), Bitmap.Config.Argb8888);
+        var canvas = new Canvas(bitmap);
+        canvas.Sk.Scale(0.1f);
+        canvas.Concat(Matrix);
+        canvas.ClipRect(new RectF(0, 0, Width, Height));
+        Draw(canvas);
+        canvas.Sk.Dispose();
+        var pixels = bitmap.Sk.Pixels;
+        var drawn = Enumerable.Range(0, bitmap.Width).Where(x => Enumerable.Range(0, bitmap.Height).Any(y => pixels[y * bitmap.Width + x].Alpha > 0)).ToList();
+        return drawn.Count == 0 ? "none" : drawn[0] * 10 + "-" + (drawn[^1] + 1) * 10;
     }
 
     public interface IOnTouchListener

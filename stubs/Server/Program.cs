@@ -23,6 +23,7 @@ namespace FenlaVio.Server
 {
     public static class Program
     {
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<int, State> Kept = new();
         static readonly JsonSerializerSettings Json = new() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
 
         public static void Main(string[] args) => Build(args).Run();
@@ -39,9 +40,11 @@ namespace FenlaVio.Server
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.WebHost.UseUrls(port == 0 ? "http://127.0.0.1:0" : $"http://localhost:{port}");
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var state = State.Load(seed, lifetime);
+            // Started again on a port it served before in this process, the back-end comes back with what it kept.
+            var state = port != 0 && Kept.TryGetValue(port, out var kept) ? kept : State.Load(seed, lifetime);
             builder.Services.AddSingleton(state);
             var app = builder.Build();
+            app.Lifetime.ApplicationStarted.Register(() => Kept[new Uri(app.Urls.First()).Port] = state);
             MapIdentity(app, state);
             MapUsers(app, state);
             Metadata.Map(app, state);

@@ -32,7 +32,7 @@ namespace Host.Tests
             var port = new Uri(_host.Address).Port.ToString();
             using var gate = new Gate(_host, p => p == "/metadata/eu/cases");
             var run = Task.Run(() => _host.Run(HostFixture.NewDataFolder(), "tap activity_login_signup_patient_button", "tap continue_button",
-                "type fragment_signup_signup_username_clearLogin nocase@x.example", "type fragment_signup_signup_password_clearLogin 105836",
+                "type fragment_signup_signup_username_clearLogin nocase@x.example", "type fragment_signup_signup_password_clearLogin 739204",
                 "tap fragment_signup_action_button", "type password_clear_password Str0ng-pass!", "type repeat_password_text_view Str0ng-pass!",
                 "tap login_action_button", "wait (in background)", "browser-login nocase@x.example Str0ng-pass!",
                 "wait Waiting for data", "screen", Go, "wait try again later", "screen",

@@ -18,6 +18,7 @@ namespace FenlaVio.Host
         readonly TextWriter _out;
         readonly HttpClient _browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
         string _lastBrowserUrl;
+        Android.Content.Intent _lastBrowserIntent;
 
         public Host(TextWriter output)
         {
@@ -54,6 +55,7 @@ namespace FenlaVio.Host
                     case "type": Device.Type(Arg(1), parts.Length > 2 ? parts[2] : ""); break;
                     case "back": Device.Back(); break;
                     case "link": Device.DeliverLink(Arg(1)); break;
+                    case "notify": Notify(Arg(1)); break;
                     case "browser-login": BrowserLogin(Arg(1), Arg(2)); break;
                     case "background": Device.Background(); break;
                     case "foreground": Device.Foreground(); break;
@@ -97,9 +99,9 @@ namespace FenlaVio.Host
         {
             Device.WaitIdle(100);
             var url = Device.LastBrowserUrl;
-            if (url == null || url == _lastBrowserUrl)
+            if (url == null || Device.LastIntent == _lastBrowserIntent || Device.LastIntent?.DataString != url)
                 return;
-            _lastBrowserUrl = url;
+            (_lastBrowserUrl, _lastBrowserIntent) = (url, Device.LastIntent);
             _out.WriteLine("browser: " + url);
             Follow(_browser.GetAsync(url).Result);
         }
@@ -131,6 +133,15 @@ namespace FenlaVio.Host
             if ((int)response.StatusCode / 100 != 3)
                 _out.WriteLine("browser: the sign-in page is shown again");
             Follow(response);
+        }
+
+        /// <summary>A notification tap: the launcher intent with the case id (top cleared, as a push message opens it), then the app comes to the front.</summary>
+        void Notify(string caseId)
+        {
+            var intent = new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher)
+                .AddFlags(Android.Content.ActivityFlags.ClearTop).PutExtra(FenlaVio.Droid.ApplicationSettings.UpdateForCaseId, caseId);
+            Device.Run(() => Device.Application.StartActivity(intent));
+            Device.Foreground();
         }
 
         string Shared()

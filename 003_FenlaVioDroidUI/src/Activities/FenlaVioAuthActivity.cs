@@ -70,7 +70,7 @@ namespace FenlaVio.Droid.UI.Activities
             if (IsNotificationIntent(newIntent) && UserManager.IsAuthenticated)
             {
                 // app opens from notification
-                ((MyApplication)Application).StartMasterActivity(null);
+                ((MyApplication)Application).StartMasterActivity(newIntent.Extras);
             }
 
         }

@@ -32,6 +32,7 @@ namespace FenlaVio.Host
             FileSystem.CacheDirectory = Directory.CreateDirectory(Path.Combine(dataFolder, "cache")).FullName;
             Device.Start(typeof(FenlaVio.Droid.MyApplication));
             Settle();
+            ReportErrors(0);
         }
 
         /// <summary>Carries out one action line, e.g. "tap login_action_button" or "type email_text a@b.c".</summary>
@@ -71,7 +72,12 @@ namespace FenlaVio.Host
             {
                 _out.WriteLine("! " + e.Message);
             }
-            foreach (var error in Device.Errors.Skip(errors))
+            ReportErrors(errors);
+        }
+
+        void ReportErrors(int from)
+        {
+            foreach (var error in Device.Errors.Skip(from))
                 _out.WriteLine("! app error: " + error.GetBaseException().Message);
         }
 

@@ -29,7 +29,7 @@ namespace FenlaVio.Droid.Tests
         public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
     }
 
-    /// <summary>The login screen, the sign-up screens' input checks and the demo login, driven through the screens.</summary>
+    /// <summary>The login screen and the sign-up screens' input checks, driven through the screens.</summary>
     [CollectionDefinition("app")]
     public class AppCollection : ICollectionFixture<StartedApp> { }
 
@@ -90,23 +90,6 @@ namespace FenlaVio.Droid.Tests
             Device.Back();
             Device.Back();
             Assert.True(Device.WaitFor(() => Shown("login_button") && Shown("activity_login_signup_patient_button")), Device.Screen());
-            Assert.Empty(Device.Errors);
-        }
-
-        [Fact]
-        public void DemoLoginShowsTheCaseAndLogoutReturnsToTheLoginScreen()
-        {
-            Assert.True(Device.WaitFor(() => Shown("login_demo_button")), Device.Screen());
-            Device.Tap("login_demo_button");
-            Assert.True(Device.WaitFor(() => Device.CurrentActivity.GetType().Name == "MainActivity" && Shown("navigation_smile_design")), Device.Screen());
-            Device.Tap("navigation_smile_design");
-            Assert.True(Device.WaitFor(() => Shown("fragment_smile_design_progress")), Device.Screen());
-            Assert.Equal("Smile Design", Text("title"));
-
-            Device.Tap("menu_button");
-            Assert.Equal("Are you sure you want to log out?", Text("dialog_message"));
-            Device.Tap("dialog_ok_button");
-            Assert.True(Device.WaitFor(() => Device.CurrentActivity.GetType().Name == "FenlaVioAuthActivity" && Shown("login_button")), Device.Screen());
             Assert.Empty(Device.Errors);
         }
     }

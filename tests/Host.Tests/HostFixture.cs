@@ -14,7 +14,7 @@ namespace Host.Tests
     public sealed class HostFixture : IAsyncLifetime
     {
         static readonly string Repo = FindRepo();
-        static readonly string HostDll = Directory.GetFiles(Path.Combine(Repo, "stubs", "Host", "bin"), "FenlaVio.Host.dll", SearchOption.AllDirectories)
+        internal static readonly string HostDll = Directory.GetFiles(Path.Combine(Repo, "stubs", "Host", "bin"), "FenlaVio.Host.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
         static readonly string Root = Path.Combine(Path.GetTempPath(), "host-tests", Guid.NewGuid().ToString());
 

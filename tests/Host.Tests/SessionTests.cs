@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -128,8 +127,7 @@ namespace Host.Tests
 
             public Steps(HostFixture host, string data)
             {
-                var dll = typeof(HostFixture).GetField("HostDll", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                var start = new ProcessStartInfo("dotnet", new[] { (string)dll, "--data", data }) { RedirectStandardInput = true, RedirectStandardOutput = true };
+                var start = new ProcessStartInfo("dotnet", new[] { HostFixture.HostDll, "--data", data }) { RedirectStandardInput = true, RedirectStandardOutput = true };
                 start.Environment["FENLAVIO_SERVER"] = host.Address;
                 _process = Process.Start(start);
                 _process.OutputDataReceived += (s, e) => { lock (_out) _out.Append(e.Data).Append('\n'); };

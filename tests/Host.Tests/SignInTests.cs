@@ -45,6 +45,7 @@ namespace Host.Tests
             Assert.Contains("#navigation_smile_design", next);
             Assert.DoesNotContain("#vpGuide", next);
             Assert.DoesNotContain("Welcome", next);
+            Assert.DoesNotContain("Updating your case failed", next);
         }
 
         [Fact]
@@ -66,6 +67,12 @@ namespace Host.Tests
             Assert.Contains("#navigation_smile_design", screens[3]);
             Assert.True(Directory.Exists(Path.Combine(data, "files", "Resources", AnnasCase)));
             Assert.False(Directory.Exists(Path.Combine(data, "files", "Resources", DemoCase)));
+
+            // The next start unlocks the stored session on the identity server's page first.
+            var next = _host.Run(data, "browser-login anna.berg@example.com patient-pass", "wait Check your internet connection", "screen");
+            Assert.Contains("browser: " + _host.Address + "/identity/connect/authorize?", next);
+            Assert.Contains("activity MainActivity", next);
+            Assert.DoesNotContain("Updating your case failed", next);
         }
 
         [Fact]

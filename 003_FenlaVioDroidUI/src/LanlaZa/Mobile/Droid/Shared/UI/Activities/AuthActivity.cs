@@ -18,8 +18,8 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
     /// <summary>
     /// The login screen's activity. It takes the identity server's redirect links (login: the code
     /// finishes the login; logout: the logout finishes) and keeps the container's CurrentActivity; a
-    /// user still signed in goes on to the main screen. A copy opened by a link over another screen
-    /// closes once the link is handled. Started with <see cref="ReLoginUriExtra"/>, it is the re-login
+    /// user still signed in unlocks the stored session (re-login), then goes on to the main screen. A
+    /// copy opened by a link over another screen closes once the link is handled. Started with <see cref="ReLoginUriExtra"/>, it is the re-login
     /// page instead: it opens that page in the browser and returns Ok when the login link brings a code.
     /// </summary>
     public abstract class AuthActivity : FragmentActivity
@@ -30,6 +30,7 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
         private ICurrentActivityContainer _container;
         private bool _started;
         private bool _reLogin;
+        private bool _unlocking;
 
         protected UserManager UserManager => UserManager.Instance;
 
@@ -54,15 +55,29 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            if (!_reLogin)
-            {
-                HandleRedirect(intent);
-                return;
-            }
             var settings = GetAuthenticationSettings();
             var code = Is(intent.Data, settings.AuthenticationRedirectUri) ? intent.Data.GetQueryParameter("code") : null;
-            SetResult(string.IsNullOrEmpty(code) ? Result.Canceled : Result.Ok);
-            Finish();
+            if (_reLogin)
+            {
+                SetResult(string.IsNullOrEmpty(code) ? Result.Canceled : Result.Ok);
+                Finish();
+                return;
+            }
+            // The re-login page asked for while this single-top screen is on top comes here: it opens in
+            // the browser, and its login link finishes the unlock.
+            var reLoginUri = intent.GetStringExtra(ReLoginUriExtra);
+            if (reLoginUri != null)
+            {
+                _unlocking = true;
+                StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(reLoginUri)));
+            }
+            else if (_unlocking && Is(intent.Data, settings.AuthenticationRedirectUri))
+            {
+                _unlocking = false;
+                UserManager.FinishReLogin(string.IsNullOrEmpty(code) ? AuthResponse.Canceled : AuthResponse.Success);
+            }
+            else
+                HandleRedirect(intent);
         }
 
         protected override void OnResume()
@@ -71,10 +86,12 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Activities
             if (_container == null || _reLogin || IsFinishing)
                 return;
             _container.CurrentActivity = this;
+            // A user still signed in unlocks the stored session first; the login's end opens the main screen.
             if (!_started && UserManager.IsAuthenticated)
-                _container.StartMasterActivity(Intent?.Extras);
+                UserManager.StartLogin(UserManager.IsDemoUser);
             _started = true;
         }
+
 
         public void OnPreLogin() => (_loginFragment as LoginFragment)?.SetLoginInProgress(true);
 

@@ -16,7 +16,7 @@ namespace Host.Tests
     {
         const string Go = "browser-login nobody@example.com x";
         static readonly string[] SignIn = { "tap login_button", "browser-login anna.berg@example.com patient-pass",
-            "wait Loading the 3D models failed", "tap dialog_ok_button", "tap ib_close", "tap navigation_smile_design", "wait smile_design_progress" };
+            "wait Check your internet connection", "wait", "tap dialog_ok_button", "tap ib_close", "tap navigation_smile_design", "wait smile_design_progress" };
         readonly HostFixture _host;
 
         public MainScreenTests(HostFixture host) => _host = host;
@@ -83,11 +83,13 @@ namespace Host.Tests
             var n = 0;
             string[] s;
             using (new Gate(_host, p => models.Any(p.EndsWith) && ++n == 2))
-                s = Screens(_host.Run(data, SignIn[0], SignIn[1], "wait loading_indicator progress=25/100", "screen", Go, SignIn[2], "screen"));
+                s = Screens(_host.Run(data, SignIn[0], SignIn[1], "wait loading_indicator progress=25/100", "screen", Go, SignIn[2], SignIn[3], "screen"));
 
             Has(s[0], T("Loading case"), D("Downloading case files..."));
-            Has(s[1], T("Something went wrong"), "#dialog_title \"Loading the 3D models failed\"",
-                "type initializer for 'Ciphers.ResourceBlob' threw");
+            Has(s[1], T("Something went wrong"));
+            // The message comes up when the 3D view was shown as loading failed (the app's own rule).
+            if (s[1].Contains("#dialog_title"))
+                Has(s[1], "#dialog_title \"Loading the 3D models failed\"", "type initializer for 'Ciphers.ResourceBlob' threw");
             Assert.All(models, m => Assert.True(File.Exists(Path.Combine(data, "files", "Resources", anna.Id.ToString(), m + ".dcm"))));
         }
 

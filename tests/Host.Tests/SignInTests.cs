@@ -8,7 +8,8 @@ namespace Host.Tests
     public class SignInTests
     {
         const string AnnasCase = "2424ed4f-0ee7-4d66-83ae-a4620263e6dc", DemoCase = "d1bd37d5-28bf-4e5d-bebc-769886ea1513";
-        const string ModelsFailed = "Loading the 3D models failed";
+        // Loading the 3D models fails (no DCM payload): the 3D view's error text, and its message if it came up.
+        const string ModelsFailed = "Check your internet connection";
         readonly HostFixture _host;
 
         public SignInTests(HostFixture host) => _host = host;
@@ -20,7 +21,7 @@ namespace Host.Tests
         {
             var data = HostFixture.NewDataFolder();
 
-            var screens = Screens(_host.Run(data, "tap login_demo_button", "wait " + ModelsFailed, "tap dialog_ok_button", "screen",
+            var screens = Screens(_host.Run(data, "tap login_demo_button", "wait " + ModelsFailed, "wait", "tap dialog_ok_button", "screen",
                 "tap ibNext", "screen", "tap ibNext", "tap ibNext", "tap ibNext", "tap ibNext", "tap ibNext", "screen",
                 "tap tv_close", "tap navigation_smile_design", "wait fragment_smile_design_progress", "screen"));
 

@@ -57,7 +57,7 @@ namespace LanlaZa.Mobile.Managers.Models
         Face,
         MarginLine,
         /// <summary>
-        /// Last entry; new entries go after it.
+        /// New entries go at the end.
         /// </summary>
         Spline,
         Constructed,

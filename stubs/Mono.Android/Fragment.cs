@@ -171,6 +171,7 @@ public class FragmentManager : Java.Lang.Object
     public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
     public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.Id == id);
     public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
+    public IList<Fragment> Fragments => Added.ToList();
     public int BackStackEntryCount => _backStack.Count;
     public IBackStackEntry GetBackStackEntryAt(int index) => _backStack[index];
     public void PopBackStack() => Device.Post(() => PopBackStackImmediate());

@@ -93,6 +93,9 @@ public class View : Java.Lang.Object
     public float TranslationY { get; set; }
     public int Width { get; private set; }
     public int Height { get; private set; }
+    /// <summary>The stand-in lays out no padding: views fill their bounds.</summary>
+    public int PaddingLeft => 0;
+    public int PaddingTop => 0;
     public float GetX() => TranslationX;
     public float GetY() => TranslationY;
     public void SetX(float x) => TranslationX = x;

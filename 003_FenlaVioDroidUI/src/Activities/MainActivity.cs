@@ -403,7 +403,7 @@ namespace FenlaVio.Droid.UI.Activities
             _screenshotBlitz.Visibility = Android.Views.ViewStates.Visible;
             _screenshotBlitz.StartAnimation(alpha);
 
-            Task.Delay(new TimeSpan(0, 0, 0, 0, duration))
+            Task.Delay(new TimeSpan(0, 0, 0, 0, duration * 2))
                 .ContinueWith(t => RunOnUiThread(() =>
                 {
                     _screenshotBlitz.Visibility = Android.Views.ViewStates.Gone;

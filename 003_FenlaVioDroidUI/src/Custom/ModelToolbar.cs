@@ -82,6 +82,10 @@ namespace FenlaVio.Droid.UI.Custom
                 Visibility = Android.Views.ViewStates.Visible;
                 ShowButtonGroupDelimiters();
             }
+            else
+            {
+                Visibility = Android.Views.ViewStates.Gone;
+            }
         }
 
         private void SetActiveButton(ToolbarType type)

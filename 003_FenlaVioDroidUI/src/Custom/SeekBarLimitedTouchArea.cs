@@ -52,13 +52,13 @@ namespace FenlaVio.Droid.UI.Custom
             thumbBounds.Left -= 75;
             thumbBounds.Right += 75;
 
-            // ThumbOffset is added to X so the touch point is in the same coordinate space as the
-            // thumb bounds.
-            bool isTouchInRect = thumbBounds.Contains((int) e.GetX() + ThumbOffset, (int) e.GetY());
+            // The thumb is drawn shifted by the padding less ThumbOffset, so the touch point is
+            // shifted back into the same coordinate space as the thumb bounds.
+            bool isTouchInRect = thumbBounds.Contains((int) e.GetX() - PaddingLeft + ThumbOffset, (int) e.GetY() - PaddingTop);
 
-            // Touches outside the area return false, so the seek bar does not react to them. A
-            // drag also stops once it leaves the area.
-            return isTouchInRect && base.OnTouchEvent(e);
+            // A touch down outside the area returns false, so the seek bar does not react to that
+            // gesture. A drag that started on the thumb gets all its events, wherever the finger goes.
+            return (e.ActionMasked != MotionEventActions.Down || isTouchInRect) && base.OnTouchEvent(e);
         }
     }
 }

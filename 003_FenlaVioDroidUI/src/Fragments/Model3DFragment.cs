@@ -334,11 +334,15 @@ namespace FenlaVio.Droid.UI.Fragments
         }
 
         /// <summary>
-        /// Double taps are acted on through the event callback; OnDoubleTap itself does nothing.
+        /// Double taps are acted on through the event callback, once, when the second tap lifts;
+        /// OnDoubleTap itself does nothing.
         /// </summary>
         public bool OnDoubleTapEvent(MotionEvent e)
         {
-            _model3DRenderFragment.OnDoubleTap();
+            if (e.Action == MotionEventActions.Up)
+            {
+                _model3DRenderFragment.OnDoubleTap();
+            }
             return false;
         }
 

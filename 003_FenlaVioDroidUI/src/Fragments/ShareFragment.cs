@@ -69,6 +69,14 @@ namespace FenlaVio.Droid.UI.Fragments
             _layoutView = inflater.Inflate(Resource.Layout.fragment_share_image, container, false);
 
             ImageView image = _layoutView.FindViewById<ImageView>(Resource.Id.shareImageFragment_image);
+
+            // A sheet the system recreated (after a configuration change) has lost its
+            // screenshot, so there is nothing to share and it closes.
+            if (Image == null)
+            {
+                Dismiss();
+                return _layoutView;
+            }
             
             // Image must be set before the view is created, since it is replaced here by the
             // scaled, logo-stamped copy.
@@ -76,12 +84,14 @@ namespace FenlaVio.Droid.UI.Fragments
             {
                 var mSmile = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Drawable.mySmile);
                 Image = ScaleAddLogo(Image, mSmile);
+                mSmile.Recycle();
             }
             else
             {
                 var bitmap3Shape = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Drawable.logo);
 
                 Image = ScaleAddLogo(Image, bitmap3Shape);
+                bitmap3Shape.Recycle();
             }
             
             image.SetImageBitmap(Image);
@@ -157,6 +167,13 @@ namespace FenlaVio.Droid.UI.Fragments
             Paint paint = new Paint { AntiAlias = true };
             // Centered horizontally, 10 px from the top edge.
             canvas1.DrawBitmap(newLogoImage, (baseBitmap.Width / 2f) - (logoWidth / 2f), space, paint );
+
+            // The scaled copies are drawn into background and no longer needed.
+            newLogoImage.Recycle();
+            if (baseBitmap != baseImage)
+            {
+                baseBitmap.Recycle();
+            }
 
             return background;
         }

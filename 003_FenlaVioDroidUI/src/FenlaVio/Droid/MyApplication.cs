@@ -187,6 +187,7 @@ namespace FenlaVio.Droid
 
 		public void OnException(Exception e)
 		{
+			_logger.Error(e, "Setup after login failed");
 		}
 
 		public void StartMasterActivity(Bundle extras = null)

@@ -63,6 +63,19 @@ namespace FenlaVio.Droid.UI.Fragments.Guides
             
             _vpGuide = inflatedView.FindViewById<ViewPager>(Resource.Id.vpGuide);
 
+            // Pages the child fragment manager restored after a configuration change have lost
+            // their texts, images and CloseGuide, so they are dropped and the pager gets the pages
+            // built below.
+            if (savedInstanceState != null)
+            {
+                var transaction = ChildFragmentManager.BeginTransaction();
+                foreach (var page in ChildFragmentManager.Fragments)
+                {
+                    transaction.Remove(page);
+                }
+                transaction.CommitNow();
+            }
+
             // Only the Welcome type fills the pager. For any other type there is no adapter and
             // _numItems stays 0.
             if (GuideType == GuideType.WelcomeView)

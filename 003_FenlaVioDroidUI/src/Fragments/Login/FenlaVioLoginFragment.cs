@@ -66,6 +66,7 @@ namespace FenlaVio.Droid.UI.Fragments.Login
 
         private void ButtonsAnimateShow(Android.Views.Animations.AlphaAnimation animation)
         {
+            _signupPatientButton.Visibility = ViewStates.Visible;
             _signupPatientButton.Enabled = true;
             _signupPatientButton.StartAnimation(animation);
         }

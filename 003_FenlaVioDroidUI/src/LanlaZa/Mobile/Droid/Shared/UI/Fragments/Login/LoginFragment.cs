@@ -11,7 +11,8 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments.Login
 {
     /// <summary>
     /// The login screen: "Log in" starts the regular login, "Try the demo" the demo login. The sign-up
-    /// button stays hidden unless the app sets the button hooks, which then fade it with the others.
+    /// button stays hidden unless the app sets the button hooks, which then show it and fade it with
+    /// the others.
     /// </summary>
     public class LoginFragment : LoginAnimationFragment, ILoginFragment
     {
@@ -21,7 +22,6 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments.Login
         private ProgressBar _progress;
         private Button _loginButton;
         private Button _demoButton;
-        private Button _signupButton;
 
         protected Action<AlphaAnimation> ButtonsAnimateHideAction { get; set; }
         protected Action<AlphaAnimation> ButtonsAnimateShowAction { get; set; }
@@ -38,7 +38,6 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments.Login
             _progress = view.FindViewById<ProgressBar>(Resource.Id.login_progress);
             _loginButton = view.FindViewById<Button>(Resource.Id.login_button);
             _demoButton = view.FindViewById<Button>(Resource.Id.login_demo_button);
-            _signupButton = view.FindViewById<Button>(Resource.Id.activity_login_signup_patient_button);
             _loginButton.Click += (s, e) => _authorization.StartLogin(false);
             _demoButton.Click += (s, e) => _authorization.StartLogin(true);
             SetupCoverViews(view.FindViewById<View>(Resource.Id.login_cover), null, null);
@@ -75,10 +74,7 @@ namespace LanlaZa.Mobile.Droid.Shared.UI.Fragments.Login
                 button.Enabled = show;
                 button.StartAnimation(animation);
             }
-            if (hook == null)
-                return;
-            _signupButton.Visibility = ViewStates.Visible;
-            hook(animation);
+            hook?.Invoke(animation);
         }
     }
 }

@@ -58,6 +58,10 @@ namespace LanlaZa.Mobile.Managers.Tests
             Assert.Equal("refresh", restored.Token.RefreshToken);
             Assert.True(restored.IsActiveToken);
             Assert.DoesNotContain("refresh", File.ReadAllText(Path.Combine(folder, "UserData")));
+
+            var encrypted = EncryptedDataHandler<User>.Encrypt(restored, key, iv);
+            encrypted.Position = 0;
+            Assert.Equal("refresh", EncryptedDataHandler<User>.Decrypt(encrypted, key, iv).Token.RefreshToken);
         }
 
         [Fact]
@@ -106,6 +110,31 @@ namespace LanlaZa.Mobile.Managers.Tests
         }
 
         [Fact]
+        public void EqualValuesHashAlikeAndDifferentCasesAndActorsAreNotEqual()
+        {
+            AttachmentInfo Attachment() => new AttachmentInfo("a1", AttachmentType.SmileDesign, new Uri("http://x/a1.jpg"), "h", "a1.jpg", "case1");
+            var attachment = Attachment();
+            Thread.Sleep(2);
+            Assert.Single(new HashSet<AttachmentInfo> { attachment, Attachment() });
+
+            ModelInfo Model(string id, float opacity, ModelAffiliation jaw) =>
+                new ModelInfo(id, new ModelResource("m.dcm", "http://x/m", "h"), new RenderInfo(MaterialShaderType.Trios, opacity), ModelType.Jaw, jaw);
+            Assert.Single(new HashSet<ModelInfo> { Model("m1", 1, ModelAffiliation.Upper), Model("M1", 0.5f, ModelAffiliation.Lower) });
+
+            CaseActor Actor(string id, string name) => new CaseActor(id, name, "a@example.org", new HashSet<ActorRole>());
+            Assert.NotEqual(Actor("1", "Ann"), Actor("2", "Bob"));
+            Assert.Single(new HashSet<CaseActor> { Actor("1", "Ann"), Actor("1", "ANN") });
+
+            Assert.NotEqual(new Case("a"), new Case("b"));
+            var stored = NewCase("a", new DateTime(2026, 1, 1));
+            var copy = stored;
+            (copy.Actors, copy.ModelElements, copy.PatientFirstName) = (new HashSet<CaseActor>(stored.Actors), new HashSet<ModelInfo>(), "ANN");
+            stored.PatientFirstName = "Ann";
+            Assert.Equal(stored, copy);
+            Assert.Single(new HashSet<Case> { stored, copy });
+        }
+
+        [Fact]
         public void DownloadedModelIsAddedToItsCaseAndFiltered()
         {
             var manager = SetupCaseManager();
@@ -146,11 +175,13 @@ namespace LanlaZa.Mobile.Managers.Tests
         {
             public readonly List<string> Calls = new List<string>();
             public Exception Failure;
+            /// <summary>With a Failure, only the comment with this text fails (all when null).</summary>
+            public string FailingText;
 
             public Task AddCommentAsync(string caseId, Comment comment, List<Stream> attachmentStreams)
             {
                 Calls.Add($"comment {comment.Text} {attachmentStreams.Count}");
-                return Failure == null ? Task.CompletedTask : Task.FromException(Failure);
+                return Failure == null || FailingText != null && FailingText != comment.Text ? Task.CompletedTask : Task.FromException(Failure);
             }
 
             public Task ApproveCaseAsync(Guid caseId) { Calls.Add("approve"); return Task.CompletedTask; }
@@ -195,14 +226,21 @@ namespace LanlaZa.Mobile.Managers.Tests
             var (handler, requests, pending) = NewCommentHandler(caseId);
             requests.Failure = new Exception("offline");
             var comment = new Comment(caseId, "hello", "me", DateTime.UtcNow, CommentState.Unknown);
+            var later = new Comment(caseId, "later", "me", DateTime.UtcNow, CommentState.Unknown);
+            var finished = new TaskCompletionSource<Exception>();
 
             await handler.AddCommentAsync(comment, new List<MemoryStream>(), () => { });
             Assert.Equal(1, pending.Count);
             Assert.Equal(CommentState.NotSent, handler.Comment(caseId, comment.CommentID).CommentState);
+            await handler.AddCommentAsync(later, new List<MemoryStream>(), () => { });
 
-            requests.Failure = new Exception("Comment already exists");
+            // The duplicate counts as sent and the chain goes on with the later comment.
+            (requests.Failure, requests.FailingText) = (new Exception("Comment already exists"), "hello");
+            handler.SendingAllCommentsDidFinish += e => finished.TrySetResult(e);
             await handler.SendPendingComments();
             Assert.Equal(0, pending.Count);
+            Assert.Equal((CommentState.Sent, CommentState.Sent), (handler.Comment(caseId, comment.CommentID).CommentState, handler.Comment(caseId, later.CommentID).CommentState));
+            Assert.True(finished.Task.IsCompletedSuccessfully);
         }
 
         [Fact]
@@ -212,12 +250,19 @@ namespace LanlaZa.Mobile.Managers.Tests
             var (handler, requests, pending) = NewCommentHandler(caseId);
             requests.Failure = new Exception("offline");
             await handler.AddCommentAsync(new Comment(caseId, "first", "me", DateTime.UtcNow, CommentState.Unknown), new List<MemoryStream>(), () => { });
+            // A queued comment that fails again, or a later one that fails after it, stops the approval.
+            await Assert.ThrowsAsync<Exception>(() => handler.ApproveCase(Guid.Parse(caseId)));
+            await handler.AddCommentAsync(new Comment(caseId, "second", "me", DateTime.UtcNow, CommentState.Unknown), new List<MemoryStream>(), () => { });
+            requests.FailingText = "second";
+            await Assert.ThrowsAsync<Exception>(() => handler.ApproveCase(Guid.Parse(caseId)));
             requests.Failure = null;
 
             await handler.ApproveCase(Guid.Parse(caseId));
             await handler.RejectCase(Guid.Parse(caseId));
 
-            Assert.Equal(new[] { "comment first 0", "comment first 0", "approve", "reject" }, requests.Calls);
+            Assert.Equal(new[] { "comment first 0", "comment first 0", "comment first 0", "comment first 0", "comment second 0", "comment second 0",
+                "approve", "reject" }, requests.Calls);
+            Assert.Equal(0, pending.Count);
         }
 
         [Fact]

@@ -156,7 +156,11 @@ namespace LanlaZa.Mobile.Managers.Handlers
             await SendPendingComments();
         }
 
-        public async Task SendPendingComments()
+        /// <summary>
+        /// Returns the upload error of the chain started here, or null when it sent every comment
+        /// or no chain was started.
+        /// </summary>
+        public async Task<Exception> SendPendingComments()
         {
             // If a chain is already running, the new item is picked up by that chain when it
             // advances.
@@ -170,8 +174,9 @@ namespace LanlaZa.Mobile.Managers.Handlers
                 _sendingCommentsTask = ConsumeNextPendingComment();
 
                 // Wait until the case manager finishes the addOrder request. We do not need to await on this function from outer scope, but we need to know if upload succeeded.
-                await _sendingCommentsTask;
+                return await _sendingCommentsTask;
             }
+            return null;
         }
 
         public async Task ApproveCase(Guid caseId)
@@ -212,7 +217,9 @@ namespace LanlaZa.Mobile.Managers.Handlers
             else
             {
                 // Start sending comments
-                await SendPendingComments();
+                Exception commentUploadException = await SendPendingComments();
+                if (commentUploadException != null)
+                    throw commentUploadException;
 
                 // Then call update case state
                 await stateUpdateAction.Invoke();
@@ -247,8 +254,9 @@ namespace LanlaZa.Mobile.Managers.Handlers
         }
 
         /// <summary>
-        /// Returns null on success or on a duplicate. Otherwise it returns the exception, and the
-        /// item stays queued for a later retry.
+        /// Returns null when this comment (sent or a duplicate) and the later ones in the chain were
+        /// sent. Otherwise it returns the exception, and the failed item stays queued for a later
+        /// retry.
         /// </summary>
         async Task<Exception> SendPendingCommentsHttpRequest(Comment comment)
         {
@@ -276,16 +284,16 @@ namespace LanlaZa.Mobile.Managers.Handlers
 
                 await _caseModiferHttpRequests.AddCommentAsync(comment.Id, comment, attachments);
 
-                await PendingCommentSentWithSuccess(comment);
+                Exception laterCommentException = await PendingCommentSentWithSuccess(comment);
 
                 Analytics.TrackEvent(commentWithAttachmentsString + " was successfully sent", new Dictionary<string, string> { { "When", DateTime.UtcNow.ToString("yyyy-MMMM-dd dddd HH:mm:ss tt zz") } });
-                return null;
+                return laterCommentException;
             }
             catch (Exception e) when (e.Message.Contains("already exists") || (e.InnerException != null && e.InnerException.Message.Contains("already exists")))
             {
                 Analytics.TrackEvent(commentWithAttachmentsString + " was failed to send, error type : " + e.GetType().Name + ", error message: " + e.InnerException?.Message, new Dictionary<string, string> { { "When", DateTime.UtcNow.ToString("yyyy-MMMM-dd dddd HH:mm:ss tt zz") } });
-                PopPendingComment();
-                return null;
+                // The server holds it already: it counts as sent and the chain goes on.
+                return await PendingCommentSentWithSuccess(comment);
             }
 
             catch (Exception e)
@@ -313,14 +321,14 @@ namespace LanlaZa.Mobile.Managers.Handlers
 
         /// <summary>
         /// Pops first, then recurses, so the chain goes on with the next queued comment inside the
-        /// same task.
+        /// same task; returns the error of a later comment, or null.
         /// </summary>
-        async Task PendingCommentSentWithSuccess(Comment comment)
+        async Task<Exception> PendingCommentSentWithSuccess(Comment comment)
         {
             PopPendingComment();
             UpdateCommentState(comment.Id, comment.CommentID, CommentState.Sent);
             CommentSent?.Invoke(new Guid(comment.Id), null);
-            await ConsumeNextPendingComment();
+            return await ConsumeNextPendingComment();
         }
 
         /// <summary>

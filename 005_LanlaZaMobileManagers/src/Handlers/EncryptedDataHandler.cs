@@ -86,12 +86,13 @@ namespace LanlaZa.Mobile.Managers.Handlers
                 var encryptedStream = new MemoryStream();
                 using (ICryptoTransform encryptor = aesAlg.CreateEncryptor())
                 {
-                    using (var encryptedDataStream = new CryptoStream(encryptedStream, encryptor, CryptoStreamMode.Write))
-                    {
-                        new BinaryFormatter().Serialize(encryptedDataStream, data);
-                        encryptedStream.SetLength(encryptedStream.Position);
-                        return encryptedStream;
-                    }
+                    // Not disposed: that would close encryptedStream. FlushFinalBlock writes the
+                    // last, padded block.
+                    var encryptedDataStream = new CryptoStream(encryptedStream, encryptor, CryptoStreamMode.Write);
+                    new BinaryFormatter().Serialize(encryptedDataStream, data);
+                    encryptedDataStream.FlushFinalBlock();
+                    encryptedStream.SetLength(encryptedStream.Position);
+                    return encryptedStream;
                 }
             }
         }

@@ -3,7 +3,7 @@ using System;
 namespace LanlaZa.Mobile.Managers.Models
 {
     /// <summary>
-    /// Value type; Timestamp is excluded from equality but included in the hash and in ordering.
+    /// Value type; Timestamp is excluded from equality and the hash but used in ordering.
     /// </summary>
     [Serializable]
     public struct AttachmentInfo : IComparable<AttachmentInfo>, IEquatable<AttachmentInfo>
@@ -103,9 +103,6 @@ namespace LanlaZa.Mobile.Managers.Models
                 hash = hash * 23 + Hash.GetHashCode();
                 hash = hash * 23 + FileName.GetHashCode();
                 hash = hash * 23 + CaseId.GetHashCode();
-                // Timestamp is part of the hash but not of Equals, so equal values built at
-                // different times can hash differently.
-                hash = hash * 23 + Timestamp.GetHashCode();
                 return hash;
             }
         }

@@ -24,8 +24,11 @@ namespace LanlaZa.Mobile.Managers.Repositories
 
         public void Add(PendingComment comment)
         {
-            Data.Add(comment);
-            Save();
+            lock (_readWriteLock)
+            {
+                Data.Add(comment);
+                Save();
+            }
         }
 
         public PendingComment? Peek()
@@ -38,13 +41,16 @@ namespace LanlaZa.Mobile.Managers.Repositories
         /// </summary>
         public PendingComment? Pop()
         {
-            PendingComment? c = Data.Any() ? (PendingComment?)Data[0] : null;
-            if (c != null)
-                Data.RemoveAt(0);
+            lock (_readWriteLock)
+            {
+                PendingComment? c = Data.Any() ? (PendingComment?)Data[0] : null;
+                if (c != null)
+                    Data.RemoveAt(0);
 
-            Save();
+                Save();
 
-            return c;
+                return c;
+            }
         }
 
         public int Count => Data.Count;

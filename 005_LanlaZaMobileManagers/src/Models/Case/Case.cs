@@ -340,18 +340,18 @@ namespace LanlaZa.Mobile.Managers.Models.Case
 
         public override int GetHashCode()
         {
-            // Unchecked multiply-and-add over the fields. Collections add their reference hash, so
-            // equal cases with separate sets can hash differently.
+            // Unchecked multiply-and-add over the fields Equals compares. Collections add their
+            // count and the names ignore case, as Equals does.
             return ((((((((((((((((((unchecked(17 * 23)
                     + Id.GetHashCode()) * 23
-                   + Actors.GetHashCode()) * 23
-                   + ModelElements.GetHashCode()) * 23
-                   + ScanFiles.GetHashCode()) * 23
-                   + AttachmentInfo.GetHashCode()) * 23
+                   + Actors.Count) * 23
+                   + ModelElements.Count) * 23
+                   + ScanFiles.Count) * 23
+                   + AttachmentInfo.Count) * 23
                    + StateHistory.GetHashCode()) * 23
                    + CaseNumber.GetHashCode()) * 23
-                   + PatientFirstName.GetHashCode()) * 23
-                   + PatientLastName.GetHashCode()) * 23
+                   + StringComparer.OrdinalIgnoreCase.GetHashCode(PatientFirstName)) * 23
+                   + StringComparer.OrdinalIgnoreCase.GetHashCode(PatientLastName)) * 23
                    + Material.GetHashCode()) * 23
                    + CreatorClientDatabaseID.GetHashCode()) * 23
                    + State.GetHashCode()) * 23
@@ -374,8 +374,8 @@ namespace LanlaZa.Mobile.Managers.Models.Case
 
         public bool Equals(Case o)
         {
-            // When both cases have an Href, full field equality is decided by the URLs. Otherwise
-            // equality falls back to the Href, smile-design, journal and comment checks below.
+            // The fields must all match. Then, when both cases have an Href, equality is decided by
+            // the URLs; otherwise by the Href, smile-design, journal and comment checks below.
             if (Actors.SequenceEqual(o.Actors) &&
                 ModelElements.SequenceEqual(o.ModelElements) &&
                 ScanFiles.SequenceEqual(o.ScanFiles) &&
@@ -398,19 +398,21 @@ namespace LanlaZa.Mobile.Managers.Models.Case
                 Status == o.Status &&
                 IsRead == o.IsRead &&
                 Version == o.Version && 
-                IsHidden == o.IsHidden &&
-                Href != null && 
-                o.Href != null)
-                return CompareUrls(Href, o.Href);
-            else if
-                (Href == o.Href &&
-                 HasSmileDesign == o.HasSmileDesign &&
-                 SmileDesignBefore == o.SmileDesignBefore &&
-                 SmileDesignAfter == o.SmileDesignAfter &&
-                 TreatmentReview.Id == o.TreatmentReview.Id &&
-                 TreatmentSimulation.Id == o.TreatmentSimulation.Id &&
-                Comments.SequenceEqual(o.Comments))
-                return true;
+                IsHidden == o.IsHidden)
+            {
+                if (Href != null &&
+                    o.Href != null)
+                    return CompareUrls(Href, o.Href);
+                else if
+                    (Href == o.Href &&
+                     HasSmileDesign == o.HasSmileDesign &&
+                     SmileDesignBefore == o.SmileDesignBefore &&
+                     SmileDesignAfter == o.SmileDesignAfter &&
+                     TreatmentReview.Id == o.TreatmentReview.Id &&
+                     TreatmentSimulation.Id == o.TreatmentSimulation.Id &&
+                    Comments.SequenceEqual(o.Comments))
+                    return true;
+            }
             return false;
         }
 

@@ -24,14 +24,14 @@ namespace LanlaZa.Mobile.Managers.Models.Case
         public readonly string Email;
 
         public override int GetHashCode() => ((unchecked(13 * 7) + AccountID.GetHashCode()) * 7 +
-                                                    Name.GetHashCode()) * 7 +
-                                                    Email.GetHashCode();
+                                                    StringComparer.OrdinalIgnoreCase.GetHashCode(Name)) * 7 +
+                                                    StringComparer.OrdinalIgnoreCase.GetHashCode(Email);
         public bool Equals(CaseActor other)
         {
-            // Because && binds tighter than ||, two actors that both have no roles are equal
-            // whatever their ids, names or e-mails.
-            return Roles.Count == 0 && other.Roles.Count == 0 || 
-                       Roles.SetEquals(other.Roles)
+            // Two actors that both have no roles pass the role check; the id, name and e-mail
+            // must match all the same.
+            return (Roles.Count == 0 && other.Roles.Count == 0 || 
+                       Roles.SetEquals(other.Roles))
                         && AccountID == other.AccountID
                         && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase)
                         && string.Equals(Email, other.Email, StringComparison.OrdinalIgnoreCase);

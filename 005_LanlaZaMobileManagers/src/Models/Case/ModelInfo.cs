@@ -5,7 +5,7 @@ using LanlaZa.Mobile.DataStructures.Algebra;
 namespace LanlaZa.Mobile.Managers.Models.Case
 {
     /// <summary>
-    /// Equality ignores case on all three strings, but the hash is case-sensitive.
+    /// Equality and the hash ignore case on all three strings.
     /// </summary>
     [Serializable]
     public struct ModelResource : IEquatable<ModelResource>
@@ -39,7 +39,8 @@ namespace LanlaZa.Mobile.Managers.Models.Case
 
         public override int GetHashCode()
         {
-            return ((unchecked(17 * 23) + Filename.GetHashCode()) * 23 + Href.GetHashCode()) * 23 + Hash.GetHashCode();
+            var ignoreCase = StringComparer.InvariantCultureIgnoreCase;
+            return ((unchecked(17 * 23) + ignoreCase.GetHashCode(Filename)) * 23 + ignoreCase.GetHashCode(Href)) * 23 + ignoreCase.GetHashCode(Hash);
         }
     }
 
@@ -141,11 +142,11 @@ namespace LanlaZa.Mobile.Managers.Models.Case
 
         public override int GetHashCode()
         {
-            // Includes ModelAffiliation, which Equals ignores, and the dictionary's reference
-            // hash.
-            return (((((unchecked(17 * 23) + ModelId.GetHashCode()) * 23 + ModelResource.Href.GetHashCode()) * 23 +
-                   ShaderInfo.GetHashCode()) * 23 + ModelTransformationStates.GetHashCode()) * 23
-                    + ModelAffiliation.GetHashCode()) * 23 
+            // Only what Equals compares, as it compares it: the id and Href ignoring case, the
+            // shader (its type), the number of stored transforms and the model type.
+            var ignoreCase = StringComparer.InvariantCultureIgnoreCase;
+            return ((((unchecked(17 * 23) + ignoreCase.GetHashCode(ModelId)) * 23 + ignoreCase.GetHashCode(ModelResource.Href)) * 23 +
+                   ShaderInfo.GetHashCode()) * 23 + (ModelTransformationStates?.Count ?? 0)) * 23
                     + ModelType.GetHashCode();
         }
     }
@@ -167,8 +168,8 @@ namespace LanlaZa.Mobile.Managers.Models.Case
         }
 
         /// <summary>
-        /// Equality uses the shader type only; two RenderInfos that differ only in opacity are
-        /// equal, although the hash includes Opacity.
+        /// Equality and the hash use the shader type only; two RenderInfos that differ only in
+        /// opacity are equal.
         /// </summary>
         public bool Equals(IShaderInfo x, IShaderInfo y)
         {
@@ -182,7 +183,7 @@ namespace LanlaZa.Mobile.Managers.Models.Case
 
         public override int GetHashCode()
         {
-            return (unchecked(17 * 23) + Opacity.GetHashCode()) * 23 + ShaderType.GetHashCode();
+            return unchecked(17 * 23) + ShaderType.GetHashCode();
         }
 
     }

@@ -36,6 +36,7 @@ sealed class FakeMetadata : ICaseMetadataClient, ICasesMetadataClient
 {
     public readonly Dictionary<Uri, object> Data = new Dictionary<Uri, object>();
     public List<UpdatedCase> Updates = new List<UpdatedCase>();
+    public DateTime UpdatedSince;
 
     Task<T> Get<T>(Uri uri) => Task.FromResult((T)Data[uri]);
     public Task<CaseDto> GetCaseAsync(Uri uri, string t, Cts c = null) => Get<CaseDto>(uri);
@@ -45,8 +46,11 @@ sealed class FakeMetadata : ICaseMetadataClient, ICasesMetadataClient
     public Task<string> GetFullCommentAsync(string t, Uri uri, Cts c = null) => Get<string>(uri);
     public Task<CaseDto> GetNewestCaseAsync(Uri uri, string t, Cts c = null) => null;
     public Task<T> GetDtoAsync<T>(string t, Uri uri, Cts c = null) => Get<T>(uri);
-    public Task<IEnumerable<UpdatedCase>> GetUpdatedCasesAsync(Uri uri, string t, DateTime from, Cts c) =>
-        Task.FromResult<IEnumerable<UpdatedCase>>(Updates);
+    public Task<IEnumerable<UpdatedCase>> GetUpdatedCasesAsync(Uri uri, string t, DateTime from, Cts c)
+    {
+        UpdatedSince = from;
+        return Task.FromResult<IEnumerable<UpdatedCase>>(Updates);
+    }
     public Task<IEnumerable<CaseDto>> GetCasesAsync(Uri uri, string t) => null;
 }
 
@@ -225,6 +229,38 @@ public class HttpHandlingTests
         Assert.Equal(CaseUpdateType.Updated, Assert.Single(infos).UpdateType);
         Assert.Equal((3, State.CADDesigned, Status.Approved, T0.AddHours(3)), (local.Version, local.State, local.Status, local.UpdatedServerTime));
         Assert.Equal(new[] { "v3", "v2" }, local.Comments.Select(c => c.Text));
+    }
+
+    [Fact]
+    public async Task SyncAsksFromTheStoredCutoffAndACancelledOneKeepsIt()
+    {
+        var (newer, older) = (NewCase(), NewCase());
+        (newer.Version, newer.UpdatedOn) = (2, T0.AddHours(2));
+        _server.Data[At(newer, "")] = newer;
+        _server.Data[At(older, "")] = older;
+        _server.Updates = new List<UpdatedCase> { Update(newer, 2), Update(older, 1) };
+        var cutoff = UserSettingsManager.Instance.LatestModifiedCaseTicks = T0.AddDays(-1).Ticks / 10_000_000;
+        var fetcher = Cases();
+        // The stored cutoff is UTC, whatever the device's time zone.
+        Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            // The user leaves after the newest case is done.
+            await fetcher.DownloadCases(null, info => fetcher.CancelDownloads());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", null);
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        Assert.Equal(T0.AddDays(-1), _server.UpdatedSince);
+        Assert.NotNull(CaseManager.Instance.TryOrderWithID(newer.Id.ToString()));
+        Assert.Null(CaseManager.Instance.TryOrderWithID(older.Id.ToString()));
+        Assert.Equal(cutoff, UserSettingsManager.Instance.LatestModifiedCaseTicks);
+        await Cases().DownloadCases(null, null);
+        Assert.NotNull(CaseManager.Instance.TryOrderWithID(older.Id.ToString()));
     }
 
     [Fact]

@@ -17,6 +17,7 @@ using LanlaZa.Mobile.HttpHandling.CaseModifiers;
 using LanlaZa.Mobile.HttpHandling.Cases;
 using LanlaZa.Mobile.HttpHandling.Cases.Clients;
 using LanlaZa.Mobile.HttpHandling.Cases.Subhandlers;
+using LanlaZa.Mobile.HttpHandling.Exceptions;
 using LanlaZa.Mobile.HttpHandling.Images;
 using LanlaZa.Mobile.HttpHandling.Metadata;
 using LanlaZa.Mobile.HttpHandling.Models;
@@ -275,7 +276,19 @@ namespace Server.Tests
         class Images : IImageConverters, IImageCache
         {
             public readonly ConcurrentDictionary<string, byte[]> Blurred = new ConcurrentDictionary<string, byte[]>();
-            public Task<byte[]> Resize(byte[] image, int max) => Task.FromResult(image);
+            /// <summary>When set, the next Resize signals Entered and waits for it.</summary>
+            public TaskCompletionSource<bool> Hold;
+            public readonly TaskCompletionSource<bool> Entered = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public async Task<byte[]> Resize(byte[] image, int max)
+            {
+                if (Interlocked.Exchange(ref Hold, null) is TaskCompletionSource<bool> hold)
+                {
+                    Entered.TrySetResult(true);
+                    await hold.Task;
+                }
+                return image;
+            }
             public Task<byte[]> BlurAll(byte[] image, int max) => Task.FromResult(image.Reverse().ToArray());
             public Task<byte[]> BlurUpperHalf(byte[] image, int max) => throw new NotSupportedException();
             public Task WriteBlurredImageAsync(byte[] image, AttachmentInfo a) => Task.FromResult(Blurred[a.AttachmentId] = image);
@@ -310,6 +323,27 @@ namespace Server.Tests
             Assert.All(results, Assert.Null);
             foreach (var attachment in attachments)
                 Assert.Equal(ServerFile(attachment.AttachmentId).Reverse(), images.Blurred[attachment.AttachmentId]);
+
+            // Loading is cancelled while an image is converted and another is queued before that ends:
+            // the cancelled run reports the cancel and stops, the new run takes the queue.
+            var reported = new ConcurrentQueue<(string, Exception)>();
+            var bothReported = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var hold = images.Hold = new TaskCompletionSource<bool>();
+            queue = new ImageDownloadQueue(images, images, CaseImageType.CaseBackgroundFullBlurred, (caseId, e) =>
+            {
+                reported.Enqueue((caseId, e));
+                if (reported.Count == 2)
+                    bothReported.TrySetResult(true);
+            });
+            queue.AddAttachmentToDownloadQueue(attachments[0]);
+            await images.Entered.Task.WaitAsync(Timeout);
+            queue.CancelLoading();
+            queue.AddAttachmentToDownloadQueue(attachments[1]);
+            hold.SetResult(true);
+            await bothReported.Task.WaitAsync(Timeout);
+
+            Assert.Single(reported, r => r.Item2 is CanceledTaskException);
+            Assert.Single(reported, r => r.Item2 == null);
         }
 
         [Fact]
@@ -341,7 +375,7 @@ namespace Server.Tests
         public async Task SmileDesignCaseIsCreatedInTheUsersRegion()
         {
             Assert.Null(await SignIn());
-            var photo = Path.Combine(ServerFixture.NewFolder(), "photo.jpg");
+            var photo = Path.Combine(ServerFixture.NewFolder(), "smile photo.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
 
             using (var handler = new CaseCreationHandler())

@@ -43,28 +43,28 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             // Streams are opened before the upload and kept open until it finishes, because the
             // request reads them while sending.
             var attachmentsDto = new dto.Create.Attachment[attachments.Count];
-            for (int i = 0; i < attachments.Count; i++)
-            {
-                // We need to wait until we upload the case before we release the streams used to read, slightly ugly.
-                var stream = new FileStream(attachments[i].AbsolutePath, FileMode.Open);
-                stream.Seek(0, SeekOrigin.Begin);
-                // Every attachment is sent under the same file name, whatever the source file is
-                // called.
-                var attachment = new dto.Create.Attachment { FileName = "smile_design.jpg", Content = stream };
-                attachmentsDto[i] = attachment;
-            }
-            
             try
             {
+                for (int i = 0; i < attachments.Count; i++)
+                {
+                    // We need to wait until we upload the case before we release the streams used to read, slightly ugly.
+                    var stream = new FileStream(attachments[i].LocalPath, FileMode.Open, FileAccess.Read);
+                    stream.Seek(0, SeekOrigin.Begin);
+                    // Every attachment is sent under the same file name, whatever the source file is
+                    // called.
+                    var attachment = new dto.Create.Attachment { FileName = "smile_design.jpg", Content = stream };
+                    attachmentsDto[i] = attachment;
+                }
+
                 await client.CreateCaseAsync(token, newCase, LanlaZa.Communicate.MetadataService.Client.CaseType.DesignStudioCase, attachmentsDto);
             }
             finally
             {
-                // Runs whether the upload succeeds or throws, so no file handle stays open after
-                // the call.
+                // Runs whether the upload succeeds or throws, or a file fails to open, so no file
+                // handle stays open after the call.
                 foreach (var attachment in attachmentsDto)
                 {
-                    attachment.Content.Dispose();
+                    attachment?.Content.Dispose();
                 }
             }
         }

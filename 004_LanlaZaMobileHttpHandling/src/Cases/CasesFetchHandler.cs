@@ -31,7 +31,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             get
             {
                 // For ticks to DateTime conversion notes, see LanlaZa.Communicate.MetadataService.Dto.UpdatedCase;
-                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * 10_000_000).ToUniversalTime();
+                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * 10_000_000, DateTimeKind.Utc);
             }
         }
 
@@ -125,8 +125,10 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
                 casesInfo = await CreateOrUpdateCase(caseGroup, casesInfo.UpdatedAt);
                 caseUpdatedAction?.Invoke(casesInfo);
             }
-            // Also saved after a cancelled loop, with the latest date reached by then.
-            SetGlobalUpdateTime(casesInfo.UpdatedAt);
+            // Not saved after a cancelled loop: the cases left are older than the ones done, so a
+            // cutoff taken from those would skip them.
+            if (!_casesCancellationTokenSource.IsCancellationRequested)
+                SetGlobalUpdateTime(casesInfo.UpdatedAt);
 
             return casesInfo.UpdatedAt;
         }

@@ -63,7 +63,7 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 				// A fresh token source each time the queue restarts, so one cancelled earlier does
 				// not stop the new run.
 				_cancellationTokenSource = new CancellationTokenSource();
-				DownloadNext();
+				DownloadNext(_cancellationTokenSource.Token);
 			}
 		}
 
@@ -86,12 +86,19 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 		///   Dequeues next attachment in the _caseOverviewsToDownload queue and downloads its image, resizes and blurs it according to the image type, stores it and activates the imageCompletedAction.
 		/// </summary>
 		/// <returns>The DownloadNext task, returns on request cancellation or internal fail</returns>
-		private async Task DownloadNext()
+		private async Task DownloadNext(CancellationToken cancellationToken)
 		{
+			// A run that CancelLoading stopped takes nothing more from the queue, which may belong
+			// to a run started since; CancelLoading has cleared IsBusy.
+			if (cancellationToken.IsCancellationRequested)
+			{
+				return;
+			}
+
 			IsBusy = true;
 
-			// Every path either recurses into DownloadNext or clears IsBusy, which keeps the queue
-			// from stalling.
+			// Every path either recurses into DownloadNext or clears IsBusy (CancelLoading clears it
+			// for a cancelled run), which keeps the queue from stalling.
 			if (_caseOverviewsToDownload.Count == 0)
 			{
 				IsBusy = false;
@@ -104,26 +111,27 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 				_imageCompletedAction?.Invoke(null, new Exception("Href is not set"));
 				// Not awaited: a missing Href is reported and the loop continues in the
 				// background.
-				DownloadNext();
+				DownloadNext(cancellationToken);
 				return;
 			}
 
 			try
 			{
-				await GetAttachment(attachment);
+				await GetAttachment(attachment, cancellationToken);
 			}
 			catch (Exception e)
 			{
 				// Cancellation stops the loop; any other error is reported for that case and the
-				// next item proceeds.
+				// next item proceeds. After CancelLoading, IsBusy is already cleared.
 				if (e.IsCancelationType())
 				{
-					IsBusy = false;
+					if (!cancellationToken.IsCancellationRequested)
+						IsBusy = false;
 				}
 				else
 				{
 					_imageCompletedAction?.Invoke(attachment.CaseId, e);
-					DownloadNext();
+					DownloadNext(cancellationToken);
 				}
 			}
 		}
@@ -134,7 +142,7 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 		/// </summary>
 		/// <param name="attachment">Attachment model.</param>
 		/// <returns>The attachment task.</returns>
-		private async Task GetAttachment(AttachmentInfo attachment)
+		private async Task GetAttachment(AttachmentInfo attachment, CancellationToken cancellationToken)
 		{
 			HttpRequestExecutor httpRequestExecutor = new HttpRequestExecutor(null, _httpClient);
 			MetadataServiceClient metadataClient = new MetadataServiceClient(httpRequestExecutor);
@@ -146,25 +154,24 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 				                                  await UserManager.Instance.Token,
 				                                  thumbnailStream,
 				                                  (progress) => { },
-				                                  _cancellationTokenSource.Token);
+				                                  cancellationToken);
 				imageByte = thumbnailStream.ToArray();
 
 				// Cancellation is checked after the download, so the bytes are fetched and then
-				// thrown away.
-				if (_cancellationTokenSource.Token.IsCancellationRequested)
+				// thrown away. CancelLoading has cleared IsBusy.
+				if (cancellationToken.IsCancellationRequested)
 				{
 					_imageCompletedAction?.Invoke(attachment.CaseId, new CanceledTaskException());
-					IsBusy = false;
 					return;
 				}
 			}
 
-			if (await SkipImageIfInvalid(imageByte, attachment.CaseId))
+			if (await SkipImageIfInvalid(imageByte, attachment.CaseId, cancellationToken))
 				return;
 
 			byte[] coverThumbnail = await _imageConverters.Resize(imageByte, MaxImageDimension);
 
-			if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId))
+			if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId, cancellationToken))
 				return;
 
 			switch (_caseImageType)
@@ -175,22 +182,21 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 			case CaseImageType.CaseOverviewHalfBlurred:
 				// int.MaxValue is passed as the blur limit argument exactly as it stands.
 				coverThumbnail = await _imageConverters.BlurUpperHalf(coverThumbnail, int.MaxValue);
-				if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId))
+				if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId, cancellationToken))
 					return;
 				await _imageStorage.WriteCaseListImageAsync(coverThumbnail, attachment);
 				break;
 			case CaseImageType.CaseBackgroundFullBlurred:
 				coverThumbnail = await _imageConverters.BlurAll(coverThumbnail, int.MaxValue);
-				if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId))
+				if (await SkipImageIfInvalid(coverThumbnail, attachment.CaseId, cancellationToken))
 					return;
 				await _imageStorage.WriteBlurredImageAsync(coverThumbnail, attachment);
 				break;
 			}
 
-			if (_cancellationTokenSource.Token.IsCancellationRequested)
+			if (cancellationToken.IsCancellationRequested)
 			{
 				_imageCompletedAction?.Invoke(attachment.CaseId, new CanceledTaskException());
-				IsBusy = false;
 				return;
 			}
 			
@@ -198,17 +204,17 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 
 			// Awaiting here chains each item's task onto the previous one, so a long queue builds
 			// a deep await chain.
-			await DownloadNext();
+			await DownloadNext(cancellationToken);
 		}
 		
 		/// <param name="image">Image byte[]</param>
 		/// <returns>True if image is skipped and image queue is already in the process of downloading next</returns>
-		private async Task<bool> SkipImageIfInvalid(byte[] image, string caseId)
+		private async Task<bool> SkipImageIfInvalid(byte[] image, string caseId, CancellationToken cancellationToken)
 		{
 			if (image == null || image.Length == 0)
 			{
 				_imageCompletedAction?.Invoke(caseId, new Exception("Image is empty."));
-				await DownloadNext();
+				await DownloadNext(cancellationToken);
 				return true;
 			}
 

@@ -99,10 +99,11 @@ namespace LanlaZa.Mobile.HttpHandling.Models
 			{
 				string tempFileLocation = Paths.GenerateTempFileLocation();
 
+				// Checked before the temp file is created, so a cancelled download leaves none.
+				cancellationToken.ThrowIfCancellationRequested();
+
 				using (FileStream fileStream = File.Create(tempFileLocation))
 				{
-					cancellationToken.ThrowIfCancellationRequested();
-
 					HttpRequestExecutor httpRequestExecutor = new HttpRequestExecutor(CaseManager.Instance.OrderWithID(caseId).Href, _httpClient);
 					MetadataServiceClient metadataServiceClient = new MetadataServiceClient(httpRequestExecutor);
 
@@ -119,8 +120,12 @@ namespace LanlaZa.Mobile.HttpHandling.Models
 				}
 
 				// Checked after the stream is closed so a cancelled download is never attached to
-				// the case.
-				cancellationToken.ThrowIfCancellationRequested();
+				// the case, and its temp file is deleted.
+				if (cancellationToken.IsCancellationRequested)
+				{
+					File.Delete(tempFileLocation);
+					cancellationToken.ThrowIfCancellationRequested();
+				}
 
 				try
 				{

@@ -15,8 +15,8 @@ namespace LanlaZa.Mobile.DcmHandler.Tests
         // Unit square: vertices (0,0,0) (1,0,0) (1,1,0) (0,1,0); facets (0,1,2) and (3,1,0).
         private const string Vertices = "AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAACAPwAAgD8AAAAAAAAAAAAAgD8AAAAA";
         private const string Facets = "BQAAAAABAAAAAgAAAAcDAAAA";
-        // Points (0,1,2) (1,1,2) (2,1,2), nine floats each.
-        private const string Points = "AAAAAAAAgD8AAABAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACAPwAAgD8AAABAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAQAAAgD8AAABAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA";
+        // Points (0,1,2) (1,1,2) (2,1,2), each x, y, z and one more float.
+        private const string Points = "AAAAAAAAgD8AAABAAAAAAAAAgD8AAIA/AAAAQAAAAAAAAABAAACAPwAAAEAAAAAA";
 
         private static XPathNavigator Navigator(string body)
         {

@@ -198,8 +198,10 @@ namespace Ciphers
 
         private static void EncryptElementIndices(XmlNode document, string key)
         {
-            var nodes = document.SelectNodes(StringTable.GetString(4349)) ??
-                                           document.SelectNodes(StringTable.GetString(4460));
+            // SelectNodes gives an empty list, not null, when nothing is found at the first place.
+            var nodes = document.SelectNodes(StringTable.GetString(4349));
+            if (nodes == null || nodes.Count == 0)
+                nodes = document.SelectNodes(StringTable.GetString(4460));
             if (nodes == null)
                 return;
             foreach (XmlNode node in nodes)
@@ -273,6 +275,9 @@ namespace Ciphers
                 var encryptionKey = keyQueryCallback(properties, attempt);
                 if (encryptionKey == null)
                     break;
+                // Each key reads the encrypted bytes from the start; an earlier attempt read them
+                // to the end.
+                encryptedStream.Position = 0;
                 var decryptedStream = TryDecrypt(encryptedStream, encryptionKey, originalSize, expectedChecksum);
                 if (decryptedStream != null)
                 {
@@ -298,8 +303,10 @@ namespace Ciphers
 
         private static void DecryptElementIndices(XmlNode document, string key)
         {
-            var nodes = document.SelectNodes(StringTable.GetString(4349)) ??
-                                           document.SelectNodes(StringTable.GetString(4460));
+            // SelectNodes gives an empty list, not null, when nothing is found at the first place.
+            var nodes = document.SelectNodes(StringTable.GetString(4349));
+            if (nodes == null || nodes.Count == 0)
+                nodes = document.SelectNodes(StringTable.GetString(4460));
             if (nodes == null)
                 return;
             foreach (XmlNode node in nodes)

@@ -108,7 +108,7 @@ namespace Ciphers
                         throw new XmlSchemaException("Invalid Splines name"); // Something is wrong with input data, exit 
                     }
 
-                    var pointsNodeValue = object3DParent.SelectSingleNode("Points").Value;
+                    var pointsNodeValue = object3DParent.SelectSingleNode("Points")?.Value;
                     if (string.IsNullOrEmpty(pointsNodeValue))
                     {
                         throw new XmlSchemaException("Invalid Splines control points"); // Something is wrong with input data, exit 
@@ -151,10 +151,10 @@ namespace Ciphers
 
             var numOfRawFloats = rawFloats.Count();
             var vectorList = new List<Vector3f>();
-            // With the three ++i steps and the loop's += 6, each point uses 9 floats (36 bytes):
-            // X, Y, Z, then 6 skipped. If a group starting at i has fewer than 3 floats left, the
+            // With the three ++i steps and the loop's ++i, each point uses 4 floats (16 bytes):
+            // X, Y, Z, then 1 skipped. If a group starting at i has fewer than 3 floats left, the
             // Y or Z read goes past the array.
-            for (var i = 0; i < numOfRawFloats; i += 6)
+            for (var i = 0; i < numOfRawFloats; ++i)
             {
                 var vector = new Vector3f();
                 vector.X = rawFloats[i];

@@ -44,6 +44,8 @@ namespace LanlaZa.Mobile.DcmHandler
             // Any load still running is cancelled first. Each call then gets a fresh token source.
             this.cancellationTokenSource.Cancel();
             this.cancellationTokenSource = new CancellationTokenSource();
+            // This load's own token: a later load replaces the field and cancels this one.
+            var cancellationToken = this.cancellationTokenSource.Token;
 
             // The stream must be seekable. Setting Position on a non-seekable stream throws.
             stream.Position = 0;
@@ -71,7 +73,7 @@ namespace LanlaZa.Mobile.DcmHandler
                         // Only the XPath snapshot is kept alive while the model loads.
                         document = null;
                         GC.Collect();
-                        LoadModel(mdl, nav, cancellationTokenSource.Token);
+                        LoadModel(mdl, nav, cancellationToken);
                     });
         }
 

@@ -51,9 +51,12 @@ namespace LanlaZa.Mobile.DataStructures.Tests
 
             var model = SplineModel.CreateOrUpdateSplinesFacetModel(new HashSet<Spline> { spline, shortSpline });
 
-            Assert.Equal(3 * 2 * 32, model.FacetCount);
+            // An open curve gets a tube per neighbouring pair; a cyclic one is closed by one more.
+            Assert.Equal(2 * 2 * 32, model.FacetCount);
             Assert.Equal(3 * model.FacetCount, model.VertexCount);
             Assert.Empty(shortSpline.ControlPoints);
+            spline.IsCyclic = true;
+            Assert.Equal(3 * 2 * 32, SplineModel.CreateOrUpdateSplinesFacetModel(new HashSet<Spline> { spline }).FacetCount);
         }
 
         [Fact]

@@ -414,10 +414,12 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 				facetModel.Append(smallModel);
 				lastpoint = points[i];
 			}
-			// create the last tube between the first and the last
-			lastpoint = points[points.Count-1];
-			smallModel = Algebra.SimpleGeometry.ConstructCylinder(lastpoint, points[0], tubeRadius, cylinderSlices, false);
-			facetModel.Append(smallModel);
+			// create the last tube between the first and the last, for a closed (cyclic) spline only
+			if (spline.IsCyclic) {
+				lastpoint = points[points.Count-1];
+				smallModel = Algebra.SimpleGeometry.ConstructCylinder(lastpoint, points[0], tubeRadius, cylinderSlices, false);
+				facetModel.Append(smallModel);
+			}
 		}
 		
 	}

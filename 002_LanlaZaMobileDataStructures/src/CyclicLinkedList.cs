@@ -17,8 +17,8 @@ namespace LanlaZa.Mobile.DataStructures {
 			return node.Previous ?? node.List.Last;
 		}
 
-		public static void Clear<T>(this LinkedList<T> node) {
-			node.Clear();
+		public static void Clear<T>(this LinkedList<T> list) {
+			list.Clear();
 		}
 	}
 }

@@ -229,7 +229,7 @@ namespace LanlaZa.Mobile.DataStructures.Algebra
 	}
 	
 	public class SimpleGeometry {
-		public static LanlaZa.Mobile.DataStructures.ThreeD.FacetModel ConstructTube(
+		public static FacetModel ConstructTube(
 			List<Vector3f> pts, 
 			List<double> radii, 
 			int slices)
@@ -328,7 +328,7 @@ namespace LanlaZa.Mobile.DataStructures.Algebra
 		/**
 		 * Constructs a cylinder from start to stop of given radius with given number of slices.
 		 */
-		public static LanlaZa.Mobile.DataStructures.ThreeD.FacetModel ConstructCylinder(Vector3f ptStart, Vector3f ptEnd, double radius, int slices, bool closeEnds) {
+		public static FacetModel ConstructCylinder(Vector3f ptStart, Vector3f ptEnd, double radius, int slices, bool closeEnds) {
 			if (closeEnds)
 				return ConstructTube(new List<Vector3f>{ptStart, ptStart, ptEnd, ptEnd}, new List<double>{0, radius, radius, 0}, slices);
 			else
@@ -350,7 +350,7 @@ namespace LanlaZa.Mobile.DataStructures.Algebra
 	 *            direction of the first vertex from the center
 	 * @return
 	 */
-		public static List<int> CreateVertexCircle(LanlaZa.Mobile.DataStructures.ThreeD.FacetModel model, Vector3f ptCenter, Vector3f normal, Vector3f startDir, double radius, int slices) {
+		public static List<int> CreateVertexCircle(FacetModel model, Vector3f ptCenter, Vector3f normal, Vector3f startDir, double radius, int slices) {
 			List<int> vertices = new List<int>();
 
 			// if the radius is really small, so small that a point basically is the circle,
@@ -377,7 +377,7 @@ namespace LanlaZa.Mobile.DataStructures.Algebra
 		}
 		
 		// just not implemented jet
-		public static LanlaZa.Mobile.DataStructures.ThreeD.FacetModel ConstructSphere(Vector3f endPoint, double radii, int slices) {
+		public static FacetModel ConstructSphere(Vector3f endPoint, double radii, int slices) {
 			return null;
 		}
 	}

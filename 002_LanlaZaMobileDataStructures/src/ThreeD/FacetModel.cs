@@ -66,14 +66,14 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 		public List<Algebra.Vector3f> Verts {get;set;}
 		
 		public List<Algebra.Vector3f> Normals {get;set;}
-		public Dictionary<int, Vertex> VertexByFacetIndex {get;set;}
+		public Dictionary<int, Vertex> VertexByIndex {get;set;}
 		
 		public List<TextureContainer> TextureObjects {get;set;}
 		
 		public List<Spline> Splines {get;set;}
 		
-		public System.Collections.Generic.IEnumerable<Vertex> Vertices {get {return VertexByFacetIndex.Values; }}
-		public System.Collections.Generic.List<Facet> Facets { get{return Tris;} }
+		public IEnumerable<Vertex> Vertices {get {return VertexByIndex.Values; }}
+		public List<Facet> Facets { get{return Tris;} }
 		public bool HasTexture {get;private set;}
 		
 		/// <summary>
@@ -82,14 +82,14 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 		/// </summary>
 		public FacetModel(int facetCount, int vertexCount) {
 			Tris = new List<Facet>();
-			VertexByFacetIndex = new Dictionary<int, Vertex>();
+			VertexByIndex = new Dictionary<int, Vertex>();
 			Verts = new List<Algebra.Vector3f>(vertexCount);
 			Normals = new List<Algebra.Vector3f>(facetCount);
 			Splines = new List<Spline>();
 		}
 		
 		public Vertex GetVertex(int id) {
-			return VertexByFacetIndex[id];
+			return VertexByIndex[id];
 		}
 		
 		public Facet GetFacet(int id) {
@@ -113,7 +113,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			Normals.Clear();
 			Normals.Capacity = 0;
 			
-			VertexByFacetIndex.Clear();
+			VertexByIndex.Clear();
 		}
 		
 		public Algebra.Vector3f CenterOfMassList {get; set;}
@@ -148,8 +148,8 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			// now we have to set a second temporary vertex list which knows
 			// which facets are referenced back from the vertices
 			Vertex vert0;
-			if (VertexByFacetIndex.ContainsKey(v0)) {
-				vert0 = VertexByFacetIndex[v0];
+			if (VertexByIndex.ContainsKey(v0)) {
+				vert0 = VertexByIndex[v0];
 			}
 			else {
 				vert0 = new Vertex();
@@ -161,8 +161,8 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			vert0.AddVertexOrderForFacetID(VertexOrder.V0, t.Index);
 			
 			Vertex vert1;
-			if (VertexByFacetIndex.ContainsKey(v1)) {
-				vert1 = VertexByFacetIndex[v1];
+			if (VertexByIndex.ContainsKey(v1)) {
+				vert1 = VertexByIndex[v1];
 			}
 			else {
 				vert1 = new Vertex();
@@ -172,8 +172,8 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			vert1.AddVertexOrderForFacetID(VertexOrder.V1, t.Index);
 			
 			Vertex vert2;
-			if (VertexByFacetIndex.ContainsKey(v2)) {
-				vert2 = VertexByFacetIndex[v2];
+			if (VertexByIndex.ContainsKey(v2)) {
+				vert2 = VertexByIndex[v2];
 			}
 			else {
 				vert2 = new Vertex();
@@ -185,9 +185,9 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			// Vertices are added to the map only after all three orders are recorded, so a vertex
 			// repeated within one facet is looked up again and hits the duplicate key, not a
 			// second entry.
-			if (!VertexByFacetIndex.ContainsKey(v0)) VertexByFacetIndex.Add(v0, vert0);
-			if (!VertexByFacetIndex.ContainsKey(v1)) VertexByFacetIndex.Add(v1, vert1);
-			if (!VertexByFacetIndex.ContainsKey(v2)) VertexByFacetIndex.Add(v2, vert2);
+			if (!VertexByIndex.ContainsKey(v0)) VertexByIndex.Add(v0, vert0);
+			if (!VertexByIndex.ContainsKey(v1)) VertexByIndex.Add(v1, vert1);
+			if (!VertexByIndex.ContainsKey(v2)) VertexByIndex.Add(v2, vert2);
 			
 			
 			// now calculate normals for this facet
@@ -380,7 +380,6 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 					spline.ControlPoints.Clear();
 					continue;
 				}
-				SplineModel sm = new SplineModel();
 				CreateOrUpdateSplineFacetModel(facetModel, spline);
 			}
 			
@@ -403,7 +402,7 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			
 			// generate cylinders
 			Algebra.Vector3f lastpoint = points[0];
-			ThreeD.FacetModel smallModel = null;
+			FacetModel smallModel = null;
 			// One cylinder is built per consecutive pair of points. If any segment fails to build,
 			// for example because two neighbouring points are equal, the method stops and keeps
 			// the segments already appended.

@@ -9,7 +9,7 @@ namespace Ciphers
 {
   internal class FacetModelReader
   {
-    private int _theIn;  // theVertexOffset, offset from beginning of all Vertices loaded.
+    private int _vertexOffset;  // offset from beginning of all Vertices loaded.
     private LinkedList<RingEntry> _theCurrentVertexIndexes;
     private LinkedListNode<RingEntry> _theCurrentNode;
     private int[] _myFacetOrderArray;
@@ -27,8 +27,8 @@ namespace Ciphers
 
     public void ReadFacets(MemoryStream colorDataInStream, MemoryStream faceDataInStream, IFacetModel geometry)
     {
-      // Clearing first makes vertex indexes start at 0, matching _theIn and the indexes stored in
-      // the face stream.
+      // Clearing first makes vertex indexes start at 0, matching _vertexOffset and the indexes
+      // stored in the face stream.
       geometry.Clear();
       ReadFacetsCore(colorDataInStream, faceDataInStream, geometry);
     }
@@ -51,7 +51,7 @@ namespace Ciphers
       var facetReader = new BinaryReader(faceDataInStream);
 
       // Vertices must be loaded first: CheckVertexIndex tests against geometry.VertexCount.
-      // ReadVertices also creates the ring and resets _theIn, which every record relies on.
+      // ReadVertices also creates the ring and resets _vertexOffset, which every record relies on.
       ReadVertices(colorReader, geometry);
 
       Boolean isDone = false;
@@ -88,53 +88,53 @@ namespace Ciphers
       switch (polyType)
       {
         // The three indexes just read are ignored; the next three sequential vertices are used.
-        // Example: _theIn 6 gives triangle (6,7,8) and leaves _theIn at 9.
+        // Example: _vertexOffset 6 gives triangle (6,7,8) and leaves _vertexOffset at 9.
         case RecordKind.StartFan:
-          CheckVertexIndex(_theIn, geometry);
-          CheckVertexIndex(_theIn + 1, geometry);
-          CheckVertexIndex(_theIn + 2, geometry);
+          CheckVertexIndex(_vertexOffset, geometry);
+          CheckVertexIndex(_vertexOffset + 1, geometry);
+          CheckVertexIndex(_vertexOffset + 2, geometry);
           _theCurrentVertexIndexes.Clear();
-          int gridSize = geometry.FacetCreate(_theIn, (_theIn + 1), (_theIn + 2));
-          LinkedListNode<RingEntry> startNode = _theCurrentVertexIndexes.AddLast(new RingEntry(_theIn));
-          _theCurrentVertexIndexes.AddLast(new RingEntry(_theIn + 1));
-          LinkedListNode<RingEntry> prevNode = _theCurrentVertexIndexes.AddLast(new RingEntry(_theIn + 2));
+          geometry.FacetCreate(_vertexOffset, (_vertexOffset + 1), (_vertexOffset + 2));
+          _theCurrentVertexIndexes.AddLast(new RingEntry(_vertexOffset));
+          _theCurrentVertexIndexes.AddLast(new RingEntry(_vertexOffset + 1));
+          _theCurrentVertexIndexes.AddLast(new RingEntry(_vertexOffset + 2));
 
           tempNode = _theCurrentVertexIndexes.First;
 
-          _theIn += 3;
+          _vertexOffset += 3;
 
 
           break;
 
-        // Explicit indexes; _theIn is not advanced.
+        // Explicit indexes; _vertexOffset is not advanced.
         case RecordKind.StartTriangle:
         case RecordKind.StartTriangleAlt:
           CheckVertexIndex(index0, geometry);
           CheckVertexIndex(index1, geometry);
           CheckVertexIndex(index2, geometry);
           _theCurrentVertexIndexes.Clear();
-          int k = geometry.FacetCreate(index0, index1, index2);
-          LinkedListNode<RingEntry> aNode = _theCurrentVertexIndexes.AddLast(new RingEntry(index0));
-          LinkedListNode<RingEntry> bNode = _theCurrentVertexIndexes.AddLast(new RingEntry(index1));
-          LinkedListNode<RingEntry> cNode = _theCurrentVertexIndexes.AddLast(new RingEntry(index2));
+          geometry.FacetCreate(index0, index1, index2);
+          _theCurrentVertexIndexes.AddLast(new RingEntry(index0));
+          _theCurrentVertexIndexes.AddLast(new RingEntry(index1));
+          _theCurrentVertexIndexes.AddLast(new RingEntry(index2));
           tempNode = _theCurrentVertexIndexes.First;
           break;
 
         // The new vertex goes between the current entry and its old successor. Current then moves
         // to that old successor, past the inserted entry. This needs an earlier start record.
         case RecordKind.RingStep:
-          CheckVertexIndex(_theIn, geometry);
+          CheckVertexIndex(_vertexOffset, geometry);
           tempNode = CyclicLinkedList.NextCyclic(_theCurrentNode);
-          int p = geometry.FacetCreate(_theIn, tempNode.Value.VertexIndex, _theCurrentNode.Value.VertexIndex);
-          var tempCyclic = _theCurrentVertexIndexes.AddAfter(_theCurrentNode, new RingEntry(_theIn));
-          _theIn += 1;
+          geometry.FacetCreate(_vertexOffset, tempNode.Value.VertexIndex, _theCurrentNode.Value.VertexIndex);
+          _theCurrentVertexIndexes.AddAfter(_theCurrentNode, new RingEntry(_vertexOffset));
+          _vertexOffset += 1;
           break;
 
         // Triangle (current, previous, next); current is removed and next becomes current.
         case RecordKind.CloseEar:
           tempNode = CyclicLinkedList.NextCyclic(_theCurrentNode);
-          int pp = geometry.FacetCreate(_theCurrentNode.Value.VertexIndex, CyclicLinkedList.PreviousCyclic(_theCurrentNode).Value.VertexIndex,
-                                                tempNode.Value.VertexIndex);
+          geometry.FacetCreate(_theCurrentNode.Value.VertexIndex, CyclicLinkedList.PreviousCyclic(_theCurrentNode).Value.VertexIndex,
+                               tempNode.Value.VertexIndex);
           _theCurrentVertexIndexes.Remove(_theCurrentNode);
           break;
 
@@ -142,7 +142,7 @@ namespace Ciphers
         // becomes current.
         case RecordKind.SkipAndClose:
           tempNode = CyclicLinkedList.NextCyclic(CyclicLinkedList.NextCyclic(_theCurrentNode));
-          int nn = geometry.FacetCreate(_theCurrentNode.Value.VertexIndex, tempNode.Value.VertexIndex, CyclicLinkedList.NextCyclic(_theCurrentNode).Value.VertexIndex);
+          geometry.FacetCreate(_theCurrentNode.Value.VertexIndex, tempNode.Value.VertexIndex, CyclicLinkedList.NextCyclic(_theCurrentNode).Value.VertexIndex);
           _theCurrentVertexIndexes.Remove(CyclicLinkedList.NextCyclic(_theCurrentNode));
           break;
 
@@ -150,15 +150,15 @@ namespace Ciphers
           tempNode = CyclicLinkedList.NextCyclic(_theCurrentNode);
           break;
 
-        // Same as RingStep, but the vertex index comes from the record and _theIn is unchanged.
+        // Same as RingStep, but the vertex index comes from the record and _vertexOffset is unchanged.
         case RecordKind.AppendFacet:
         case RecordKind.AppendCheckedFacet:
           tempNode = CyclicLinkedList.NextCyclic(_theCurrentNode);
 
           CheckVertexIndex(index0, geometry);
 
-          int o = geometry.FacetCreate(index0, tempNode.Value.VertexIndex, _theCurrentNode.Value.VertexIndex);
-          LinkedListNode<RingEntry> nextNode = _theCurrentVertexIndexes.AddAfter(_theCurrentNode, new RingEntry(index0));
+          geometry.FacetCreate(index0, tempNode.Value.VertexIndex, _theCurrentNode.Value.VertexIndex);
+          _theCurrentVertexIndexes.AddAfter(_theCurrentNode, new RingEntry(index0));
           break;
 
         case RecordKind.RemoveOrAdvance:
@@ -180,7 +180,7 @@ namespace Ciphers
 
         // Drops one sequential vertex without building a facet; current stays put.
         case RecordKind.SkipOffset:
-          _theIn += 1;
+          _vertexOffset += 1;
           tempNode = _theCurrentNode;
           break;
 
@@ -196,7 +196,7 @@ namespace Ciphers
     protected void ReadVertices(BinaryReader inVerticesRdr, IFacetModel geometry)
     {
       _theCurrentVertexIndexes = new LinkedList<RingEntry>();
-      _theIn = 0;
+      _vertexOffset = 0;
 
       // Each vertex is three floats, 12 bytes. Trailing bytes that cannot form a whole vertex are
       // ignored. Example: length 40 reads 3 vertices and leaves 4 bytes.

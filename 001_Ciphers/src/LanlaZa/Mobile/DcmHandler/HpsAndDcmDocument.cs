@@ -10,7 +10,7 @@ namespace LanlaZa.Mobile.DcmHandler
 {
     /// <summary>
     /// Holds a loaded XmlDocument together with its format version, properties, encryption flag and
-    /// signing status. Any property change drops a Signed status to NotSigned, because the
+    /// signing status. Any property change drops a ValidSignature status to NotSigned, because the
     /// signature covers the properties.
     /// </summary>
     public sealed class HpsAndDcmDocument
@@ -96,7 +96,7 @@ namespace LanlaZa.Mobile.DcmHandler
 
         /// <summary>
         /// Only a signed, unencrypted document can be verified here. A signed, encrypted one is
-        /// reported as Signed until Decrypt checks it again.
+        /// reported as ValidSignature until Decrypt checks it again.
         /// </summary>
         private static SigningStatus CheckStatus(bool signed, bool encrypted, XmlDocument xml, InsertionOrderedDictionary<string, string> properties)
         {
@@ -128,8 +128,8 @@ namespace LanlaZa.Mobile.DcmHandler
             // document stays marked as encrypted.
             this.Encrypted = false;
 
-            // While encrypted, CheckStatus can only give Signed or NotSigned, so only a
-            // provisional Signed needs to be checked again against the plaintext.
+            // While encrypted, CheckStatus can only give ValidSignature or NotSigned, so only a
+            // provisional ValidSignature needs to be checked again against the plaintext.
             if (this.SigningStatus == SigningStatus.ValidSignature)
             {
                 MemoryStream canonicalDataStream = DcmFileFormatReader.ExtractEmbeddedStream(this.Xml);
@@ -145,7 +145,7 @@ namespace LanlaZa.Mobile.DcmHandler
             if (this.Encrypted)
                 throw new InvalidOperationException(Strings.CANT_ENCRYPT_ALREADY_ENCRYPTED_DOCUMENT);
 
-            // The signing status is left as it is, so a signed document still reports Signed while
+            // The signing status is left as it is, so a signed document still reports ValidSignature while
             // encrypted.
             DcmXmlEncryption.EncryptDocument(this.Xml, encryptionKey);
             this.Encrypted = true;
@@ -156,7 +156,7 @@ namespace LanlaZa.Mobile.DcmHandler
             if (this.Encrypted)
                 throw new InvalidOperationException(Strings.MAKE_SURE_TO_DECRYPT_BEFORE_SIGNING_THE_DOCUMENT);
 
-            // An already Signed document is not signed again. SignedButInvalid falls through and
+            // An already ValidSignature document is not signed again. InvalidSignature falls through and
             // gets a new signature.
             if (this.SigningStatus == SigningStatus.ValidSignature)
                 return;
@@ -172,7 +172,7 @@ namespace LanlaZa.Mobile.DcmHandler
         /// </summary>
         public void RemoveSignature()
         {
-            // SignedButInvalid also has its signature element removed.
+            // InvalidSignature also has its signature element removed.
             if (this.SigningStatus == SigningStatus.NotSigned)
                 return;
 
@@ -196,7 +196,7 @@ namespace LanlaZa.Mobile.DcmHandler
                 // the signature is no longer valid
                 switch (this.SigningStatus)
                 {
-                    // Only Signed is downgraded. SignedButInvalid is kept.
+                    // Only ValidSignature is downgraded. InvalidSignature is kept.
                     case SigningStatus.ValidSignature:
                         {
                             this.SigningStatus = SigningStatus.NotSigned;

@@ -14,12 +14,12 @@ namespace Ciphers
         {
             get
             {
-                var helper = System.BitConverter.GetBytes((highCrc << 16) | lowCrc);
+                var bytes = System.BitConverter.GetBytes((highCrc << 16) | lowCrc);
 
-                return ((uint)helper[3] << 24) +
-                       ((uint)helper[2] << 16) +
-                       ((uint)helper[1] << 8) +
-                       helper[0];
+                return ((uint)bytes[3] << 24) +
+                       ((uint)bytes[2] << 16) +
+                       ((uint)bytes[1] << 8) +
+                       bytes[0];
 
             }
         }

@@ -7,8 +7,7 @@ namespace Ciphers
 		{
             byte[] keyData = new byte[ResourceBlob.ReadInt32(9350)];
             ResourceBlob.CopyBlock(keyData, 9354);
-            byte[] keyBytes = keyData;
-			DefaultKey = System.Text.Encoding.GetEncoding(StringTable.GetString(3149)).GetString(keyBytes, ResourceBlob.ReadInt32(9371), keyBytes.Length);
+			DefaultKey = System.Text.Encoding.GetEncoding(StringTable.GetString(3149)).GetString(keyData, ResourceBlob.ReadInt32(9371), keyData.Length);
 		}
 		/// <summary>
 		/// Pads the stream and then encrypts it with DefaultKey. Padding is added only when the

@@ -73,7 +73,7 @@ namespace Ciphers
             // Reverses the key and XORs every character with one fixed value. Encryption and
             // decryption must make the same transform choice for a node, or its bytes decrypt to
             // garbage.
-            return string.Concat(((System.Collections.Generic.IEnumerable<char>)key).Reverse().Select(character => (char)(character ^ ResourceBlob.ReadInt32(9551))));
+            return string.Concat(key.Reverse().Select(character => (char)(character ^ ResourceBlob.ReadInt32(9551))));
         }
 
         private static bool IsEncrypted(XmlNode node)
@@ -134,8 +134,7 @@ namespace Ciphers
             {
                 dataStream.Write(data, ResourceBlob.ReadInt32(9282), data.Length);
                 PadToBlockSize(dataStream);
-                var encryptedStream = new BlockCipher(transformKey ? TransformKey(key) : key).EncryptStream(dataStream);
-                return encryptedStream.GetBuffer();
+                return new BlockCipher(transformKey ? TransformKey(key) : key).EncryptStream(dataStream).GetBuffer();
             }
         }
 
@@ -153,8 +152,7 @@ namespace Ciphers
             var checksum = ComputeChecksum(contents);
             DcmFileFormatReader.AddAttribute(contentsNode, StringTable.GetString(4026), checksum);
             var encryptedContents = Encrypt(contents, encryptionKey, ResourceBlob.ReadInt32(9286) != 0);
-            string encryptedText = Convert.ToBase64String(encryptedContents, ResourceBlob.ReadInt32(9290), encryptedContents.Length);
-            contentsNode.InnerText = encryptedText;
+            contentsNode.InnerText = Convert.ToBase64String(encryptedContents, ResourceBlob.ReadInt32(9290), encryptedContents.Length);
         }
 
         private static void EncryptInternalData(XmlNode document, string key)
@@ -345,8 +343,7 @@ namespace Ciphers
             // The stored size is the plain length. The block cipher output is longer by the
             // padding, which TruncateToBase64 cuts off.
             long size = ReadSizeAttribute(node, sizeAttributeName);
-            var decryptedText = TruncateToBase64(DecryptToStream(encryptedText, key, transformKey), size);
-            node.InnerText = decryptedText;
+            node.InnerText = TruncateToBase64(DecryptToStream(encryptedText, key, transformKey), size);
         }
 
         private static long ReadSizeAttribute(XmlNode node, string sizeAttributeName)

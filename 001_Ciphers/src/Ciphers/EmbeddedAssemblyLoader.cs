@@ -18,8 +18,8 @@ internal class EmbeddedAssemblyLoader
         AppDomain.CurrentDomain.ResourceResolve += EmbeddedAssemblyLoader.LoadAssemblyFromResource;
         AppDomain.CurrentDomain.AssemblyResolve += EmbeddedAssemblyLoader.LoadAssemblyFromResourceStream;
 
-        Assembly entryAssembly = Assembly.GetExecutingAssembly();
-        string fullResourceName = AssemblyResourceName(entryAssembly);
+        Assembly thisAssembly = Assembly.GetExecutingAssembly();
+        string fullResourceName = AssemblyResourceName(thisAssembly);
 
         EmbeddedAssembly = Assembly.Load(fullResourceName);
     }
@@ -34,22 +34,20 @@ internal class EmbeddedAssemblyLoader
 
     private static Assembly LoadAssemblyFromResourceStream(object sender, ResolveEventArgs args)
     {
-        var entryAssembly = Assembly.GetExecutingAssembly();
-        var simpleResourceName = AssemblyResourceName(entryAssembly);
+        var thisAssembly = Assembly.GetExecutingAssembly();
+        var resourceName = AssemblyResourceName(thisAssembly);
 
         // Only names starting with the resource name are served. Returning null lets other
         // resolvers try.
-        if (args.Name.StartsWith(simpleResourceName))
+        if (args.Name.StartsWith(resourceName))
         {
-           var fullResourceName = simpleResourceName;
            byte[] resource;
-           using (var stream = entryAssembly.GetManifestResourceStream(fullResourceName))
+           using (var stream = thisAssembly.GetManifestResourceStream(resourceName))
            {
               resource = StreamHelper.ReadFully(97L, stream);
            }
 
-           var loadedAssembly = Assembly.Load(resource);
-           return loadedAssembly;
+           return Assembly.Load(resource);
         }
         else
             return null;
@@ -71,15 +69,15 @@ internal class EmbeddedAssemblyLoader
     /// <summary>
     /// Returns the simple name of the assembly (the part of its full name before the first ',') followed by '&amp;'.
     /// </summary>
-    /// <param name="nameA">The assembly.</param>
+    /// <param name="assembly">The assembly.</param>
     /// <returns>The resource name.</returns>
-    private static string AssemblyResourceName(Assembly nameA)
+    private static string AssemblyResourceName(Assembly assembly)
     {
-       var name = nameA.FullName;
+       var name = assembly.FullName;
 
        // For example, "Foo, Culture=neutral" becomes "Foo&". A name with no comma is kept whole.
-       int aspos = name.IndexOf(',');
-       if (aspos >= 0) name = name.Substring(0, aspos);
+       int commaIndex = name.IndexOf(',');
+       if (commaIndex >= 0) name = name.Substring(0, commaIndex);
 
        return name + '&';  
     }

@@ -13,7 +13,7 @@ namespace Ciphers
         private readonly System.Collections.Generic.Dictionary<TKey, TValue> realUnordered =
             new System.Collections.Generic.Dictionary<TKey, TValue>();
 
-        private readonly System.Collections.Generic.Dictionary<TKey, int> valueBasedOrder =
+        private readonly System.Collections.Generic.Dictionary<TKey, int> insertionOrder =
             new System.Collections.Generic.Dictionary<TKey, int>();
 
         internal InsertionOrderedDictionary()
@@ -30,7 +30,7 @@ namespace Ciphers
             realUnordered.Add(key, value);
             var orderKey = currentOrderKey;
             currentOrderKey += ResourceBlob.ReadInt32(288);
-            valueBasedOrder.Add(key, orderKey);
+            insertionOrder.Add(key, orderKey);
         }
 
         internal void AddOrUpdate(TKey key, TValue value)
@@ -47,9 +47,9 @@ namespace Ciphers
 
         internal bool Remove(TKey key)
         {
-            var r1 = realUnordered.Remove(key);
-            var r2 = valueBasedOrder.Remove(key);
-            return r1;
+            var removed = realUnordered.Remove(key);
+            insertionOrder.Remove(key);
+            return removed;
         }
 
         internal void RenameKey(TKey keyReplacee, TKey keyReplacement)
@@ -62,11 +62,11 @@ namespace Ciphers
 
             var value = realUnordered[keyReplacee];
             realUnordered.Add(keyReplacement, value);
-            var r1 = realUnordered.Remove(keyReplacee);
+            realUnordered.Remove(keyReplacee);
 
-            var orderKey = valueBasedOrder[keyReplacee];
-            valueBasedOrder.Add(keyReplacement, orderKey);
-            var r2 = valueBasedOrder.Remove(keyReplacee);
+            var orderKey = insertionOrder[keyReplacee];
+            insertionOrder.Add(keyReplacement, orderKey);
+            insertionOrder.Remove(keyReplacee);
         }
 
         internal bool ContainsKey(TKey key)
@@ -81,7 +81,7 @@ namespace Ciphers
 
         internal System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<TKey, TValue>> GetOrderedEntries()
         {
-            return realUnordered.OrderBy(c => valueBasedOrder[c.Key]).ToList();
+            return realUnordered.OrderBy(c => insertionOrder[c.Key]).ToList();
         }
     }
 }

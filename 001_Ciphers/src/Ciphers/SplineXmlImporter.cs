@@ -39,7 +39,7 @@ namespace Ciphers
             _markersIterator = relationsNavigator.Select("Marker");
             
             if (relationsNavigator.HasChildren && _markersIterator != null)
-                _splinesSectionExists = bool.Parse("true");
+                _splinesSectionExists = true;
         }
 
         /// <summary>
@@ -55,10 +55,10 @@ namespace Ciphers
             bool hasNext = _markersIterator.MoveNext();
             while (hasNext)
             {
-                var object3DParent = _markersIterator.Current;
-                if (object3DParent != null)
+                var markerNavigator = _markersIterator.Current;
+                if (markerNavigator != null)
                 {
-                    var miscNavigator = object3DParent.SelectSingleNode("Misc");
+                    var miscNavigator = markerNavigator.SelectSingleNode("Misc");
                     if (miscNavigator == null)
                     {
                         throw new XmlSchemaException("Invalid Splines normals order"); // Something is wrong with input data, exit 
@@ -72,19 +72,19 @@ namespace Ciphers
                         throw new XmlSchemaException("Invalid Splines normals order"); // Something is wrong with input data, exit 
                     }
 
-                    var ballRadiusNavigator = object3DParent.SelectSingleNode("BallRadius");
+                    var ballRadiusNavigator = markerNavigator.SelectSingleNode("BallRadius");
                     if (ballRadiusNavigator == null)
                     {
                         throw new XmlSchemaException("Invalid Splines ball radius"); // Something is wrong with input data, exit 
                     }
 
-                    var ballradiusAttribute = ballRadiusNavigator.GetAttribute("Value", "");
-                    if (string.IsNullOrEmpty(ballradiusAttribute))
+                    var ballRadiusAttribute = ballRadiusNavigator.GetAttribute("Value", "");
+                    if (string.IsNullOrEmpty(ballRadiusAttribute))
                     {
                         throw new XmlSchemaException("Invalid Splines ball radius"); // Something is wrong with input data, exit 
                     }
 
-                    var isCyclicNavigator = object3DParent.SelectSingleNode("IsCyclic");
+                    var isCyclicNavigator = markerNavigator.SelectSingleNode("IsCyclic");
                     if (isCyclicNavigator == null)
                     {
                         throw new XmlSchemaException("Invalid Splines is cyclic"); // Something is wrong with input data, exit 
@@ -96,7 +96,7 @@ namespace Ciphers
                         throw new XmlSchemaException("Invalid Splines is cyclic"); // Something is wrong with input data, exit 
                     }
 
-                    var nameNavigator = object3DParent.SelectSingleNode("Name");
+                    var nameNavigator = markerNavigator.SelectSingleNode("Name");
                     if (nameNavigator == null)
                     {
                         throw new XmlSchemaException("Invalid Splines name"); // Something is wrong with input data, exit 
@@ -108,7 +108,7 @@ namespace Ciphers
                         throw new XmlSchemaException("Invalid Splines name"); // Something is wrong with input data, exit 
                     }
 
-                    var pointsNodeValue = object3DParent.SelectSingleNode("Points")?.Value;
+                    var pointsNodeValue = markerNavigator.SelectSingleNode("Points")?.Value;
                     if (string.IsNullOrEmpty(pointsNodeValue))
                     {
                         throw new XmlSchemaException("Invalid Splines control points"); // Something is wrong with input data, exit 
@@ -120,17 +120,17 @@ namespace Ciphers
                     // The en-US culture makes "." the decimal separator whatever the thread
                     // culture is. ToBoolean accepts "true" or "false" in any case and throws on
                     // anything else.
-                    var markersObject = new Spline
+                    var spline = new Spline
                     {
                         Name = nameAttribute,
-                        BallRadius = Convert.ToSingle(ballradiusAttribute, new CultureInfo("en-US")),
+                        BallRadius = Convert.ToSingle(ballRadiusAttribute, new CultureInfo("en-US")),
                         IsCyclic = Convert.ToBoolean(isCyclicAttribute),
                         Misc = Convert.ToInt32(miscAttribute, new CultureInfo("en-US")),
                         ControlPoints = GetBytesAsListOfVector(bytes)
                     };
                     
                     // Splines from earlier markers stay in the model if a later marker throws.
-                    model.Splines.Add(markersObject);
+                    model.Splines.Add(spline);
                 }
 
                 hasNext = _markersIterator.MoveNext();
@@ -149,12 +149,11 @@ namespace Ciphers
                 rawFloats[i] = BitConverter.ToSingle(bytes, i * 4);
             }
 
-            var numOfRawFloats = rawFloats.Count();
             var vectorList = new List<Vector3f>();
             // With the three ++i steps and the loop's ++i, each point uses 4 floats (16 bytes):
             // X, Y, Z, then 1 skipped. If a group starting at i has fewer than 3 floats left, the
             // Y or Z read goes past the array.
-            for (var i = 0; i < numOfRawFloats; ++i)
+            for (var i = 0; i < rawFloats.Length; ++i)
             {
                 var vector = new Vector3f();
                 vector.X = rawFloats[i];

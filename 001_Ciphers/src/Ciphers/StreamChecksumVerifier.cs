@@ -11,10 +11,10 @@ namespace Ciphers
       return checksum.Checksum;
     }
 
-    public bool VerifyStream(MemoryStream memoryStream, uint checkCrc)
+    public bool VerifyStream(MemoryStream memoryStream, uint expectedChecksum)
     {
-      // True only when the computed checksum exactly equals checkCrc.
-      return ComputeChecksum(memoryStream) == checkCrc;
+      // True only when the computed checksum exactly equals expectedChecksum.
+      return ComputeChecksum(memoryStream) == expectedChecksum;
     }
   }
 }

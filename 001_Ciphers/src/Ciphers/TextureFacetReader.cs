@@ -116,7 +116,7 @@ namespace Ciphers
             xGeometry.MoveToRoot();
 
             //We are in Body beginning of the file the pointer will be moved to DcmFile
-            bool result = xGeometry.MoveToFirstChild();
+            xGeometry.MoveToFirstChild();
 
             //We are in DcmFile, we should find the next node to query (Dentitioning). 
             XPathNavigator dentitioning = xGeometry.SelectSingleNode(StringTable.GetString(2295));
@@ -161,19 +161,18 @@ namespace Ciphers
             if (mdeltaUV == null)
             {
                 //Read binary data for parametric vertices:
-                uint[] kxyz = getVxVyVzInit(model);
+                uint[] facetHashes = getVxVyVzInit(model);
                 FacetTextureCoordinates[] s = getSTTGFScalars();
                 // addScale only checks the size of s against the facet count and writes nothing to
                 // the model. It must run before GroupFacets, which indexes s without its own
                 // check.
                 addScale(model, s);
 
-                GroupFacets(model, kxyz, s);
+                GroupFacets(model, facetHashes, s);
             }
             else
             {
-                Stream st = GetContentStream();
-                ReadBinaryAndAddUvCoordinates(model, st);
+                ReadBinaryAndAddUvCoordinates(model, GetContentStream());
             }
 
             // The stored navigator itself is moved into the texture section's children, and at
@@ -348,8 +347,7 @@ namespace Ciphers
                 scalar_bundels[i].UV0 = UvPacking.UnpackUv(s_scalars);
                 j += ResourceBlob.ReadInt32(204);
 
-                uint t_scalars;
-                t_scalars = System.BitConverter.ToUInt32(bytes, j);
+                uint t_scalars = System.BitConverter.ToUInt32(bytes, j);
                 scalar_bundels[i].UV1 = UvPacking.UnpackUv(t_scalars);
                 j += ResourceBlob.ReadInt32(208);
 
@@ -383,8 +381,7 @@ namespace Ciphers
                 throw new XmlSchemaException("Parametric vertex index count exceeds the encoded data.");
             }
 
-            uint[] index_array;
-            index_array = new uint[index_count];
+            uint[] index_array = new uint[index_count];
 
             for (int i = ResourceBlob.ReadInt32(184); i < index_count; i += ResourceBlob.ReadInt32(192))
             {
@@ -403,16 +400,16 @@ namespace Ciphers
         {
             // Only one changed-facet count is supported; any other value throws
             // NotImplementedException before the data is read.
-            int levelsToGo2 = Convert.ToInt32(mchangedFacets.GetAttribute(StringTable.GetString(2010), ""));
-            if (levelsToGo2 != ResourceBlob.ReadInt32(220))
+            int changedFacetCount = Convert.ToInt32(mchangedFacets.GetAttribute(StringTable.GetString(2010), ""));
+            if (changedFacetCount != ResourceBlob.ReadInt32(220))
             {
                 throw new NotImplementedException(StringTable.GetString(2031));
             }
 
             byte[] bytes = Convert.FromBase64String(mchangedFacets.Value);
-            int[] facet_indexes = new int[levelsToGo2];
+            int[] facet_indexes = new int[changedFacetCount];
 
-            for (int i = ResourceBlob.ReadInt32(224); i < levelsToGo2; i += ResourceBlob.ReadInt32(232))
+            for (int i = ResourceBlob.ReadInt32(224); i < changedFacetCount; i += ResourceBlob.ReadInt32(232))
             {
                 facet_indexes[i] = BitConverter.ToInt32(bytes, i * ResourceBlob.ReadInt32(228));
             }
@@ -425,7 +422,7 @@ namespace Ciphers
             }
         }
 
-        private void GroupFacets(IFacetModel model, uint[] kxyz, FacetTextureCoordinates[] s)
+        private void GroupFacets(IFacetModel model, uint[] facetHashes, FacetTextureCoordinates[] s)
         {
             int j = ResourceBlob.ReadInt32(236);
             int index_count = Convert.ToInt32(mchangedFacets.GetAttribute(StringTable.GetString(2010), ""));
@@ -435,25 +432,25 @@ namespace Ciphers
                 // Facet j's stored triple sits at j times the changed-facet count. addScale has
                 // already checked that s holds FacetCount times that count entries, so the offset
                 // stays in range for every facet. getVxVyVzInit guarantees one checksum per facet,
-                // so kxyz[j] also exists.
+                // so facetHashes[j] also exists.
                 int offset = j * index_count;
                 // Each try hashes the facet's vertices placed in a different order. The placement
                 // whose checksum equals the stored one shows how the stored uv triple is rotated
                 // relative to this facet, and the slots below are rotated to match. A facet that
                 // matches none of the three placements aborts the whole read.
-                if (kxyz[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(240), ResourceBlob.ReadInt32(244), ResourceBlob.ReadInt32(248))))
+                if (facetHashes[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(240), ResourceBlob.ReadInt32(244), ResourceBlob.ReadInt32(248))))
                 {
                     model.Facets[j].UV0 = s[offset].UV0;
                     model.Facets[j].UV1 = s[offset].UV1;
                     model.Facets[j].UV2 = s[offset].UV2;
                 }
-                else if (kxyz[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(252), ResourceBlob.ReadInt32(256), ResourceBlob.ReadInt32(260))))
+                else if (facetHashes[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(252), ResourceBlob.ReadInt32(256), ResourceBlob.ReadInt32(260))))
                 {
                     model.Facets[j].UV0 = s[offset].UV1;
                     model.Facets[j].UV1 = s[offset].UV2;
                     model.Facets[j].UV2 = s[offset].UV0;
                 }
-                else if (kxyz[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(264), ResourceBlob.ReadInt32(268), ResourceBlob.ReadInt32(272))))
+                else if (facetHashes[j] == UvPacking.ComputeFacetHash(model, f, new Vector3i(ResourceBlob.ReadInt32(264), ResourceBlob.ReadInt32(268), ResourceBlob.ReadInt32(272))))
                 {
                     model.Facets[j].UV0 = s[offset].UV2;
                     model.Facets[j].UV1 = s[offset].UV0;
@@ -467,4 +464,4 @@ namespace Ciphers
             }
         }
     }
-};
+}

@@ -42,7 +42,7 @@ namespace Ciphers
 
             foreach (var pair in contentsProperties.GetOrderedEntries())
             {
-                System.Text.StringBuilder _ = builder.AppendLine(string.Format(StringTable.GetString(2918), pair.Key, pair.Value));
+                builder.AppendLine(string.Format(StringTable.GetString(2918), pair.Key, pair.Value));
             }
             var bytes = System.Text.Encoding.UTF8.GetBytes(builder.ToString());
 
@@ -65,7 +65,7 @@ namespace Ciphers
             System.Xml.XmlNode sigElement = GetSigElement(doc);
             if (sigElement != null)
             {
-                System.Xml.XmlNode _ = sigElement.ParentNode.RemoveChild(sigElement);
+                sigElement.ParentNode.RemoveChild(sigElement);
             }
         }
 
@@ -80,11 +80,11 @@ namespace Ciphers
                 sig = doc.CreateElement(StringTable.GetString(2982));
                 if (metaChildNode != null)
                 {
-                    System.Xml.XmlNode _ = props.InsertAfter(sig, metaChildNode);
+                    props.InsertAfter(sig, metaChildNode);
                 }
                 else
                 {
-                    System.Xml.XmlNode _ = props.AppendChild(sig);
+                    props.AppendChild(sig);
                 }
             }
             sig.InnerText = hash;

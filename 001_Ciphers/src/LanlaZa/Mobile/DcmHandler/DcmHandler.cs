@@ -104,7 +104,7 @@ namespace LanlaZa.Mobile.DcmHandler
 
             SplineXmlImporter handler = new SplineXmlImporter(nav);
 
-            bool splinesLoaded = handler.ReadSplines(mdl);
+            handler.ReadSplines(mdl);
 
             token.ThrowIfCancellationRequested();
 
@@ -113,7 +113,7 @@ namespace LanlaZa.Mobile.DcmHandler
             // original exception is not kept.
             try 
             {
-                bool textureLoaded = textureReader.IsValid(mdl);
+                textureReader.IsValid(mdl);
             }
             catch (Exception)
             {

@@ -73,9 +73,9 @@ namespace LanlaZa.Mobile.DcmHandler
 
             // Lookup order: the current layout, then the legacy layout, which is accepted. The old
             // layout is rejected as unsupported, and anything else is reported as unknown.
-            var dcmRootRoot = nav.SelectSingleNode(Resources.XmlPath_MeshRoot);
-            if (dcmRootRoot != null)
-                return dcmRootRoot;
+            var dcmModelRoot = nav.SelectSingleNode(Resources.XmlPath_MeshRoot);
+            if (dcmModelRoot != null)
+                return dcmModelRoot;
 
             // automatically detect legacy root
             var dcmModelLegacyRoot = nav.SelectSingleNode(Resources.XmlPath_MeshLegacyRootRoot);

@@ -138,9 +138,9 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                     if (scan.FileType.ToLower() != "dcm") continue;
 
                     var resource = new ModelResource($"{scan.Id}.dcm", scan.Href.AbsoluteUri, scan.Hash);
-                    bool scan01 = true;
-                    var shaderType = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, scan01).ShaderType;
-                    var opacity = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, scan01).Opacity;
+                    bool intraoralScanShader = true;
+                    var shaderType = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, intraoralScanShader).ShaderType;
+                    var opacity = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, intraoralScanShader).Opacity;
                     var renderInfo = new RenderInfo(shaderType, opacity);
                     var modelInfo = new ModelInfo(scan.Id.ToString(), resource, renderInfo, modelType, affiliation);
                     scanModels.Add(modelInfo);
@@ -173,9 +173,9 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                     if (design.FileType.ToLower() != "dcm") continue;
 
                     var resource = new ModelResource($"{design.Id}.dcm", design.Href.AbsoluteUri, design.Hash);
-                    bool scan01 = true;
-                    var shaderType = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, scan01).ShaderType;
-                    var opacity = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, scan01).Opacity;
+                    bool intraoralScanShader = true;
+                    var shaderType = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, intraoralScanShader).ShaderType;
+                    var opacity = LanlaZa.Mobile.Utilities.ShaderConverter.ShaderForModelType(modelType, intraoralScanShader).Opacity;
                     var renderInfo = new RenderInfo(shaderType, opacity);
                     var modelInfo = new ModelInfo(design.Id.ToString(), resource, renderInfo, modelType, affiliation);
                     modelItems.Add(modelInfo);

@@ -149,9 +149,9 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             else
             {
                 var updateInfo = await UpdateCaseFromIncrements(caseImmutable.Value, updates, _casesCancellationTokenSource);
-                var updatedAt = updateInfo.Item1;
-                updateType = updateInfo.Item2;
-                updatedWithFullCase = updateInfo.Item3;
+                var updatedAt = updateInfo.UpdatedAt;
+                updateType = updateInfo.CaseUpdateType;
+                updatedWithFullCase = updateInfo.ShouldReloadModels;
                 lastUpdatedAt = GetLaterDate(lastUpdatedAt, updatedAt);
             }
 

@@ -44,7 +44,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Subhandlers
         /// version. Returns the last server update time, whether the case was updated, deleted or
         /// ignored, and whether scan or design files changed.
         /// </summary>
-        protected async Task<(DateTime, CaseUpdateType, bool)> UpdateCaseFromIncrements(Case caseToUpdate,
+        protected async Task<(DateTime UpdatedAt, CaseUpdateType CaseUpdateType, bool ShouldReloadModels)> UpdateCaseFromIncrements(Case caseToUpdate,
             IEnumerable<UpdatedCase> caseUpdates, CancellationTokenSource cancellationSource)
         {
             var isModelUpdated = false;

@@ -31,7 +31,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             get
             {
                 // For ticks to DateTime conversion notes, see LanlaZa.Communicate.MetadataService.Dto.UpdatedCase;
-                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * 10_000_000, DateTimeKind.Utc);
+                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
             }
         }
 
@@ -184,7 +184,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
         void SetGlobalUpdateTime(DateTime latestModifiedCaseDate)
         {
             // For ticks to DateTime conversion notes, see LanlaZa.Communicate.MetadataService.Dto.UpdatedCase;
-            _casesUpdatedAt.LatestModifiedCaseTicks = latestModifiedCaseDate.Ticks / 10_000_000;
+            _casesUpdatedAt.LatestModifiedCaseTicks = latestModifiedCaseDate.Ticks / TimeSpan.TicksPerSecond;
             // Records when the sync ran, separate from the newest case date.
             CaseManager.LatestOrderListSyncDate = DateTime.UtcNow;
         }

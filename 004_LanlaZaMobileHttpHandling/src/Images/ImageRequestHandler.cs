@@ -72,7 +72,7 @@ namespace LanlaZa.Mobile.HttpHandling.Images
 				File.Delete(tempFileLocation);
 
 				// Resize images getting resized versions
-				if ((maxImageDimension != Int32.MaxValue))
+				if (maxImageDimension != Int32.MaxValue)
 				{
 					imageByte = await _converters.Resize(imageByte, maxImageDimension);
 

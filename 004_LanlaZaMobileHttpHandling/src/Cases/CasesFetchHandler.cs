@@ -31,7 +31,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             get
             {
                 // For ticks to DateTime conversion notes, see LanlaZa.Communicate.MetadataService.Dto.UpdatedCase;
-                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * 10_000_000, DateTimeKind.Utc);
+                return _casesUpdatedAt.LatestModifiedCaseTicks <= 0 ? _casesUpdatedAt.CutoffDate : new DateTime(_casesUpdatedAt.LatestModifiedCaseTicks * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
             }
         }
 
@@ -149,9 +149,9 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
             else
             {
                 var updateInfo = await UpdateCaseFromIncrements(caseImmutable.Value, updates, _casesCancellationTokenSource);
-                var updatedAt = updateInfo.Item1;
-                updateType = updateInfo.Item2;
-                updatedWithFullCase = updateInfo.Item3;
+                var updatedAt = updateInfo.UpdatedAt;
+                updateType = updateInfo.CaseUpdateType;
+                updatedWithFullCase = updateInfo.ShouldReloadModels;
                 lastUpdatedAt = GetLaterDate(lastUpdatedAt, updatedAt);
             }
 
@@ -184,7 +184,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases
         void SetGlobalUpdateTime(DateTime latestModifiedCaseDate)
         {
             // For ticks to DateTime conversion notes, see LanlaZa.Communicate.MetadataService.Dto.UpdatedCase;
-            _casesUpdatedAt.LatestModifiedCaseTicks = latestModifiedCaseDate.Ticks / 10_000_000;
+            _casesUpdatedAt.LatestModifiedCaseTicks = latestModifiedCaseDate.Ticks / TimeSpan.TicksPerSecond;
             // Records when the sync ran, separate from the newest case date.
             CaseManager.LatestOrderListSyncDate = DateTime.UtcNow;
         }

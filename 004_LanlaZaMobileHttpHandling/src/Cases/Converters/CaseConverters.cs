@@ -97,7 +97,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
         internal static void UpdateStateAndStatus(ref Case @case, string stateString, string statusString, string userId)
         {
             var state = GetStateFromString(stateString);
-            // A case in the Created state is always treated as Sent, whatever status flag it
+            // A case in the Created state is always treated as Pending, whatever status flag it
             // carries.
             var status = state == State.Created ? Status.Pending : GetStatusFromString(statusString);
 
@@ -248,7 +248,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
             {
                 case "Approved": return Status.Approved;
                 case "Rejected": return Status.Rejected;
-                // Sent, Received and Created all map to the single local status Sent.
+                // Sent, Received and Created all map to the single local status Pending.
                 case "Sent":
                 case "Received":
                 case "Created":

@@ -42,7 +42,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
         /// <summary>
         /// For the same input this always returns the opposite jaw to
-        /// GetAffiliationFromModelElements. It gives Unknown in the same cases: no restoration,
+        /// GetAffiliationFromModelElements. It gives NA in the same cases: no restoration,
         /// null Unn, or an Unn that is not an integer.
         /// </summary>
         internal static ModelAffiliation GetAntagonistAffiliationFromModelElements(List<ModelElement> modelElements)
@@ -76,7 +76,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
 
          /// <summary>
          /// Maps the first restoration's Unn to a jaw. Integers up to 16 give Upper and integers
-         /// above 16 give Lower. A missing, null or non-integer Unn gives Unknown.
+         /// above 16 give Lower. A missing, null or non-integer Unn gives NA.
          /// </summary>
          internal static ModelAffiliation GetAffiliationFromModelElements(List<ModelElement> modelElements)
         {
@@ -346,7 +346,7 @@ namespace LanlaZa.Mobile.HttpHandling.Cases.Converters
                 return (ModelType.MarginLine, GetAffiliationFromModelElements(modelElements));
             }
 
-            // Face is not tied to a jaw and always yields Unknown affiliation.
+            // Face is not tied to a jaw and always yields the NA affiliation.
             if (typeClass.Equals("Face"))
             {
                 return (ModelType.Face, ModelAffiliation.NA);

@@ -191,12 +191,12 @@ namespace LanlaZa.Mobile.DataStructures.ThreeD
 			
 			
 			// now calculate normals for this facet
-			Algebra.Vector3f vertex1 = new Algebra.Vector3f(Verts[v1].X - Verts[v0].X, Verts[v1].Y - Verts[v0].Y, Verts[v1].Z - Verts[v0].Z);
-			Algebra.Vector3f vertex2 = new Algebra.Vector3f(Verts[v2].X - Verts[v0].X, Verts[v2].Y - Verts[v0].Y, Verts[v2].Z - Verts[v0].Z);
+			Algebra.Vector3f edge1 = new Algebra.Vector3f(Verts[v1].X - Verts[v0].X, Verts[v1].Y - Verts[v0].Y, Verts[v1].Z - Verts[v0].Z);
+			Algebra.Vector3f edge2 = new Algebra.Vector3f(Verts[v2].X - Verts[v0].X, Verts[v2].Y - Verts[v0].Y, Verts[v2].Z - Verts[v0].Z);
 			// The cross product of (v1-v0) and (v2-v0) gives the normal by the right-hand rule, so
 			// winding order decides which way it faces. A degenerate triangle gives a zero vector
 			// here.
-			Algebra.Vector3f normal = vertex1.Cross(vertex2);
+			Algebra.Vector3f normal = edge1.Cross(edge2);
 			
 			normal.NormalizeThis();
 			t.Normal = normal;

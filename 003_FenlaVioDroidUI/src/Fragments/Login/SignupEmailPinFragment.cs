@@ -22,8 +22,8 @@ namespace FenlaVio.Droid.UI.Fragments.Login
     /// </summary>
     public class SignupEmailPinFragment : LoginAnimationFragment
     {
-        private ClearLoginText _firstClearLoginText;
-        private ClearLoginText _secondClearLoginText;
+        private ClearLoginText _emailClearLoginText;
+        private ClearLoginText _pinClearLoginText;
         private Button _backButton;
         private Button _actionButton;
         private InputMethodManager _inputMethodManager;
@@ -48,11 +48,11 @@ namespace FenlaVio.Droid.UI.Fragments.Login
         {
             _backButton = inflatedView.FindViewById<Button>(Resource.Id.fragment_signup_back_button);
             _actionButton = inflatedView.FindViewById<Button>(Resource.Id.fragment_signup_action_button);
-            _firstClearLoginText =
+            _emailClearLoginText =
                 inflatedView
                     .FindViewById<ClearLoginText>(
                         Resource.Id.fragment_signup_signup_username_clearLogin);
-            _secondClearLoginText =
+            _pinClearLoginText =
                 inflatedView
                     .FindViewById<ClearLoginText>(
                         Resource.Id.fragment_signup_signup_password_clearLogin);
@@ -68,16 +68,16 @@ namespace FenlaVio.Droid.UI.Fragments.Login
             inflatedView.FindViewById<TextView>(Resource.Id.fragment_signup_title)
                 .Text = Resources.GetText(Resource.String.fragment_signup_title);
             _actionButton.Text = Resources.GetText(Resource.String.fragment_signup_continue_button);
-            _firstClearLoginText.GetEditText().Hint =
+            _emailClearLoginText.GetEditText().Hint =
                 Resources.GetText(Resource.String.activity_login_email_placeholder);
-            _firstClearLoginText.GetEditText().InputType = InputTypes.TextVariationEmailAddress | InputTypes.ClassText;
-            _firstClearLoginText.GetEditText().ClearFocus();
-            _secondClearLoginText.GetEditText().Hint =
+            _emailClearLoginText.GetEditText().InputType = InputTypes.TextVariationEmailAddress | InputTypes.ClassText;
+            _emailClearLoginText.GetEditText().ClearFocus();
+            _pinClearLoginText.GetEditText().Hint =
                 Resources.GetText(Resource.String.fragment_signup_pin_or_sender_id_placeholder);
             // The PIN is entered masked, like a password.
-            _secondClearLoginText.GetEditText().InputType = (InputTypes.TextVariationPassword |
+            _pinClearLoginText.GetEditText().InputType = (InputTypes.TextVariationPassword |
                                                                         InputTypes.ClassText);
-            _secondClearLoginText.GetEditText().ClearFocus();
+            _pinClearLoginText.GetEditText().ClearFocus();
             // The buttons fade in only once the opening animation finishes.
             AnimateDidOpenOnStartup = () => { UpdateUIAnimationDidOpen(); };
         }
@@ -87,12 +87,12 @@ namespace FenlaVio.Droid.UI.Fragments.Login
             // The keyboard is hidden before validating, so the error dialog or the next screen
             // isn't covered by it.
             _inputMethodManager.HideSoftInputFromWindow(_actionButton.WindowToken, HideSoftInputFlags.None);
-            var email = _firstClearLoginText.GetEditText().Text;
-            var password = _secondClearLoginText.GetEditText().Text;
+            var email = _emailClearLoginText.GetEditText().Text;
+            var pin = _pinClearLoginText.GetEditText().Text;
             // Only the email is validated here; an empty or malformed PIN is still passed on.
             if (email.IsValidEmail())
             {
-                ShowNextSignupStep(email, password);
+                ShowNextSignupStep(email, pin);
                 return;
             }
             

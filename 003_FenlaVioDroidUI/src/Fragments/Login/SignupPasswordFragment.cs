@@ -31,8 +31,8 @@ namespace FenlaVio.Droid.UI.Fragments.Login
         private UserApiClient _userApiClient;
         
         //UI
-        private ClearLoginText _firstClearLoginText;
-        private ClearLoginText _secondClearLoginText;
+        private ClearLoginText _passwordClearLoginText;
+        private ClearLoginText _repeatPasswordClearLoginText;
         private Button _backButton;
         private Button _actionButton;
         private InputMethodManager _inputMethodManager;
@@ -83,19 +83,19 @@ namespace FenlaVio.Droid.UI.Fragments.Login
         {
             _backButton = inflatedView.FindViewById<Button>(Resource.Id.login_back_button);
             _actionButton = inflatedView.FindViewById<Button>(Resource.Id.login_action_button);
-            _firstClearLoginText = inflatedView.FindViewById<ClearLoginText>(Resource.Id.password_clear_password);
-            _secondClearLoginText = inflatedView.FindViewById<ClearLoginText>(Resource.Id.repeat_password_text_view);
+            _passwordClearLoginText = inflatedView.FindViewById<ClearLoginText>(Resource.Id.password_clear_password);
+            _repeatPasswordClearLoginText = inflatedView.FindViewById<ClearLoginText>(Resource.Id.repeat_password_text_view);
             
             var headlineView = inflatedView.FindViewById<TextView>(Resource.Id.title_text_view);
             headlineView.Text = Resources.GetText(Resource.String.signup_new_title);
             
             _actionButton.Text = Resources.GetText(Resource.String.signup_password_action);
-            _firstClearLoginText.GetEditText().Hint = Resources.GetText(Resource.String.password_hint);
-            _firstClearLoginText.GetEditText().InputType = InputTypes.TextVariationPassword | InputTypes.ClassText;
-            _firstClearLoginText.GetEditText().ClearFocus();
-            _secondClearLoginText.GetEditText().Hint = Resources.GetText(Resource.String.signup_new_repeat_password_hint);
-            _secondClearLoginText.GetEditText().InputType = InputTypes.TextVariationPassword | InputTypes.ClassText;
-            _secondClearLoginText.GetEditText().ClearFocus();
+            _passwordClearLoginText.GetEditText().Hint = Resources.GetText(Resource.String.password_hint);
+            _passwordClearLoginText.GetEditText().InputType = InputTypes.TextVariationPassword | InputTypes.ClassText;
+            _passwordClearLoginText.GetEditText().ClearFocus();
+            _repeatPasswordClearLoginText.GetEditText().Hint = Resources.GetText(Resource.String.signup_new_repeat_password_hint);
+            _repeatPasswordClearLoginText.GetEditText().InputType = InputTypes.TextVariationPassword | InputTypes.ClassText;
+            _repeatPasswordClearLoginText.GetEditText().ClearFocus();
             
             _actionButton.Click += (sender, e) => SignupUserClick();
             _backButton.Click += (sender, e) => BackClick();
@@ -118,7 +118,7 @@ namespace FenlaVio.Droid.UI.Fragments.Login
             ButtonsAnimate(1.0f, 0.0f);
             AnimateClose(async () =>
             {
-                var password = _firstClearLoginText.GetText();
+                var password = _passwordClearLoginText.GetText();
                 // SignupUserAsync returns the failure instead of throwing, so the fragment always
                 // continues here on the UI context and chooses between error and success.
                 var exception = await SignupUserAsync(Email, password, Pin);
@@ -164,8 +164,8 @@ namespace FenlaVio.Droid.UI.Fragments.Login
         /// </summary>
         private bool ValidateInputForSignup()
         {
-            var enteredPassword = _firstClearLoginText.GetEditText().Text;
-            var repeatedPassword = _secondClearLoginText.GetEditText().Text;
+            var enteredPassword = _passwordClearLoginText.GetEditText().Text;
+            var repeatedPassword = _repeatPasswordClearLoginText.GetEditText().Text;
             
             // Passwords shorter than 4 characters are rejected before the strength rule is
             // applied.

@@ -107,8 +107,8 @@ namespace FenlaVio.Droid.UI.Custom
             var modelIds = _toolbarModelHandler.ModelIdsForTypes(affectedTypes);
             _modelHandler.SetOpacities(modelIds, 0);
             
-            var modelIdsForLowerJaw = _toolbarModelHandler.ModelIdsForType(type);
-            _modelHandler.SetOpacities(modelIdsForLowerJaw, 1);
+            var modelIdsForType = _toolbarModelHandler.ModelIdsForType(type);
+            _modelHandler.SetOpacities(modelIdsForType, 1);
             
             foreach (var (toolbarType , imageButton ) in _toolbarElements)
             {
@@ -151,20 +151,20 @@ namespace FenlaVio.Droid.UI.Custom
         /// </summary>
         private void SetupJaw()
         {
-            var constructedModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Constructed, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
-            constructedModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Scan, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower));
-            constructedModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Nirq, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower));
+            var lowerJawModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Constructed, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
+            lowerJawModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Scan, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower));
+            lowerJawModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Nirq, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower));
 
-            var scanMaxillaModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Constructed, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
-            scanMaxillaModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Scan, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper));
-            scanMaxillaModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Nirq, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper));
+            var upperJawModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Constructed, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
+            upperJawModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Scan, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper));
+            upperJawModels.UnionWith(_modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.Nirq, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper));
             
-            foreach (var modelId in constructedModels)
+            foreach (var modelId in lowerJawModels)
             {
                 SetupToolbar(modelId, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
             }
 
-            foreach (var modelId in scanMaxillaModels)
+            foreach (var modelId in upperJawModels)
             {
                 SetupToolbar(modelId, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
             }
@@ -186,15 +186,15 @@ namespace FenlaVio.Droid.UI.Custom
         /// </summary>
         private void SetupModelElements()
         {
-            var scanModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.ToothStructure, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
-            var scanMandibleModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.ToothStructure, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
+            var upperToothStructureModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.ToothStructure, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
+            var lowerToothStructureModels = _modelHandler.ModelIDsForType(LanlaZa.Mobile.Managers.Models.ModelType.ToothStructure, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
 
-            foreach (var modelId in scanModels)
+            foreach (var modelId in upperToothStructureModels)
             {
                 SetupToolbar(modelId, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Upper);
             }
 
-            foreach (var modelId in scanMandibleModels)
+            foreach (var modelId in lowerToothStructureModels)
             {
                 SetupToolbar(modelId, LanlaZa.Mobile.Managers.Models.ModelAffiliation.Lower);
             }

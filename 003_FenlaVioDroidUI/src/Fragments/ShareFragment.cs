@@ -153,8 +153,8 @@ namespace FenlaVio.Droid.UI.Fragments
             int space = 10;
             
             Bitmap background = Bitmap.CreateBitmap(baseBitmap.Width, baseBitmap.Height, baseBitmap.GetConfig());
-            Canvas canvas1 = new Canvas(background);
-            canvas1.DrawBitmap(baseBitmap, new Matrix(), null);
+            Canvas canvas = new Canvas(background);
+            canvas.DrawBitmap(baseBitmap, new Matrix(), null);
             
             // Logo is 40% of the shorter side but never under 140 px, e.g. 1500 px gives 600, 300
             // px gives 140.
@@ -166,7 +166,7 @@ namespace FenlaVio.Droid.UI.Fragments
             
             Paint paint = new Paint { AntiAlias = true };
             // Centered horizontally, 10 px from the top edge.
-            canvas1.DrawBitmap(newLogoImage, (baseBitmap.Width / 2f) - (logoWidth / 2f), space, paint );
+            canvas.DrawBitmap(newLogoImage, (baseBitmap.Width / 2f) - (logoWidth / 2f), space, paint );
 
             // The scaled copies are drawn into background and no longer needed.
             newLogoImage.Recycle();

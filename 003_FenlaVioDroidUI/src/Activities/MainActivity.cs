@@ -129,7 +129,7 @@ namespace FenlaVio.Droid.UI.Activities
             base.OnActivityResult(requestCode, resultCode, data);
             // The result of request 101 finishes re-login at the next focus gain; any other result
             // drops the queued action.
-            if (requestCode == 101)
+            if (requestCode == MyApplication.ReLoginRequestCode)
             {
                 _onFocused = async () => await UserManager.FinishReLogin(ResultToAuthResponse(resultCode));
                 return;

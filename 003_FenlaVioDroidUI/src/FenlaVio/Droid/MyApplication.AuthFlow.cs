@@ -13,7 +13,7 @@ namespace FenlaVio.Droid
     public partial class MyApplication
     {
         /// <summary>Request code of the re-login page; MainActivity takes its result.</summary>
-        private const int ReLoginRequestCode = 101;
+        internal const int ReLoginRequestCode = 101;
 
         static MyApplication()
         {

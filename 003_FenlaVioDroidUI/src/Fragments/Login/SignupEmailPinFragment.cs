@@ -1,4 +1,5 @@
 using System;
+using Android.Content;
 using Android.OS;
 using Android.Text;
 using Android.Views;
@@ -34,7 +35,7 @@ namespace FenlaVio.Droid.UI.Fragments.Login
             Bundle savedInstanceState)
         {
             _inputMethodManager =
-                (InputMethodManager)Activity.GetSystemService("input_method");
+                (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
             var view = inflater.Inflate(Resource.Layout.fragment_signup, container, false);
             SetupUI(view);
             var topCoverView = view.FindViewById<View>(Resource.Id.listItem_case_topCoverView);

@@ -54,7 +54,7 @@ namespace FenlaVio.Droid.UI.Activities
             // The login fragment comes from the layout, so SetContentView must run first.
             var loginFragment = SupportFragmentManager.FindFragmentById(Resource.Id.authFragment) as ILoginFragment;
 
-            var app = (MyApplication)MyApplication.Instance;
+            var app = MyApplication.Instance;
             var environment = app.GetEnvironmentSettings();
 
             loginFragment.Setup(UserManager, environment);

@@ -338,8 +338,7 @@ namespace FenlaVio.Droid.UI.Activities
 
         private void SetBottomLayoutVisibility()
         {
-            Android.Views.ViewStates visibility = CompactHeight ? Android.Views.ViewStates.Gone : Android.Views.ViewStates.Visible;
-            _tabBar.Visibility = visibility;
+            _tabBar.Visibility = CompactHeight ? Android.Views.ViewStates.Gone : Android.Views.ViewStates.Visible;
         }
 
         private void MenuButtonClick(object sender, EventArgs args)
@@ -678,8 +677,7 @@ namespace FenlaVio.Droid.UI.Activities
                 if (count <= 0)
                     return -1;
 
-                var entry = SupportFragmentManager.GetBackStackEntryAt(count - 1);
-                return entry.Id;
+                return SupportFragmentManager.GetBackStackEntryAt(count - 1).Id;
             }
         }
 

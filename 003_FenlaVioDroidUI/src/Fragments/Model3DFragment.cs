@@ -190,8 +190,7 @@ namespace FenlaVio.Droid.UI.Fragments
         {
             var screenshotBounds = new Rect();
             _inflatedView.FindViewById<View>(Resource.Id.render_content).GetGlobalVisibleRect(screenshotBounds);
-            var bitmapMobile = _model3DRenderFragment.TakeScreenshot(screenshotBounds);
-            return AddBackgroundColor(bitmapMobile);
+            return AddBackgroundColor(_model3DRenderFragment.TakeScreenshot(screenshotBounds));
         }
 
         /// <summary>

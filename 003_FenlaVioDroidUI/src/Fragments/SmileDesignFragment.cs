@@ -320,8 +320,7 @@ namespace FenlaVio.Droid.UI.Fragments
                 return false;
             }
             
-            var action = e.Action;
-            switch (action)
+            switch (e.Action)
             {
                 case MotionEventActions.Down:
                     _mx = e.GetX();

@@ -46,8 +46,7 @@ namespace FenlaVio.Droid.UI.Fragments.Login
             // Kept invisible until the base class's show animation runs.
             _signupPatientButton.Visibility = ViewStates.Invisible;
 
-            var logo = Activity.GetDrawable(Resource.Drawable.ic_appicon);
-            SetLogo(logo);
+            SetLogo(Activity.GetDrawable(Resource.Drawable.ic_appicon));
         }
         
         private void InitLoginView()

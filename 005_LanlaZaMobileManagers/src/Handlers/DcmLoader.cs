@@ -124,10 +124,10 @@ namespace LanlaZa.Mobile.Managers.Handlers
             {
                 foreach (Spline spline in facetModel.Splines)
                 {
-                    string modelName = spline.Name.ToLower();
+                    string splineName = spline.Name.ToLower();
                     // A jaw spline counts when its name has marginline_ and Misc is 1, or when its
                     // name contains preplinecrv. Matching is case-insensitive.
-                    if ((modelName.Contains("marginline_") && spline.Misc is 1) || modelName.Contains("preplinecrv"))
+                    if ((splineName.Contains("marginline_") && spline.Misc is 1) || splineName.Contains("preplinecrv"))
                     {
                         marginLines.Add(spline);
                     }

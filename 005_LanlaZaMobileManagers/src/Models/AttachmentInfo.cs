@@ -62,14 +62,14 @@ namespace LanlaZa.Mobile.Managers.Models
             Href = null;
         }
 
-        public static bool operator ==(AttachmentInfo obj1, AttachmentInfo obj2)
+        public static bool operator ==(AttachmentInfo left, AttachmentInfo right)
         {
-            return obj1.Equals(obj2);
+            return left.Equals(right);
         }
 
-        public static bool operator !=(AttachmentInfo obj1, AttachmentInfo obj2)
+        public static bool operator !=(AttachmentInfo left, AttachmentInfo right)
         {
-            return !(obj1.Equals(obj2));
+            return !(left.Equals(right));
         }
 
         public override bool Equals(object obj)

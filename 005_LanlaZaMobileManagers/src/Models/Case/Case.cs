@@ -112,13 +112,13 @@ namespace LanlaZa.Mobile.Managers.Models.Case
         public JournalEntry TreatmentReview
         {
             get => _treatmentReview;
-            // Every assignment goes through Case() on the entry instead of storing it as passed.
-            set => _treatmentReview = value.Case();
+            // Every assignment goes through Sorted() on the entry instead of storing it as passed.
+            set => _treatmentReview = value.Sorted();
         }
         public JournalEntry TreatmentSimulation
         {
             get => _treatmentSimulation;
-            set => _treatmentSimulation = value.Case();
+            set => _treatmentSimulation = value.Sorted();
         }
         /// <summary>
         /// An entry counts as present only when its Id is not the empty Guid, so a default

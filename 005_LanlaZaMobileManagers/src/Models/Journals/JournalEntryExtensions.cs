@@ -11,12 +11,12 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         /// Sorts stages by number and each stage's teeth by tooth number, changing the journal in
         /// place and returning the same instance.
         /// </summary>
-        public static JournalEntry Case(this JournalEntry journal)
+        public static JournalEntry Sorted(this JournalEntry journal)
         {
             journal.Stages = journal.Stages.OrderBy(s => s.Number).ToList();
             for (var i = 0; i < journal.Stages.Count; i++)
             {
-                var caseStage = journal.Stages[i].Case();
+                var caseStage = journal.Stages[i].Sorted();
                 journal.Stages[i] = caseStage;
             }
             return journal;
@@ -26,7 +26,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         /// Replaces the stage's tooth list with a sorted copy rather than sorting the existing
         /// list.
         /// </summary>
-        public static Stage Case(this Stage stage)
+        public static Stage Sorted(this Stage stage)
         {
             var teeth = stage.Teeth;
             teeth = teeth.OrderBy(t => t.Unn).ToList();
@@ -42,7 +42,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         {
             var infos = new HashSet<ModelInfo>();
             // Sorting first makes each tooth's positions get added in stage order.
-            foreach (var stage in journal.Case().Stages)
+            foreach (var stage in journal.Sorted().Stages)
             {
                 UpdateWithGingiva(stage, infos);
                 UpdateWithTeeth(stage, infos);                
@@ -57,7 +57,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         public static List<ModelResource> Resources(this JournalEntry journal)
         {
             var resources = new List<ModelResource>();
-            foreach (var s in journal.Case().Stages)
+            foreach (var s in journal.Sorted().Stages)
             {
                 var lowerGingiva = s.LowerGingiva;
                 var upperGingiva = s.UpperGingiva;

@@ -31,7 +31,7 @@ namespace LanlaZa.Mobile.Managers.Models
             return @case.GetFullDescription().ToLower().Contains(filter.Trim().ToLower());
         }
 
-        public static Comment CommmentForCaseID(this Case.Case @case, Guid commentId)
+        public static Comment CommentWithID(this Case.Case @case, Guid commentId)
         {
             return (@case.Comments != null) ? @case.Comments.FirstOrDefault(c => c.CommentID == commentId) : null;
         }

@@ -16,8 +16,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
             journal.Stages = journal.Stages.OrderBy(s => s.Number).ToList();
             for (var i = 0; i < journal.Stages.Count; i++)
             {
-                var caseStage = journal.Stages[i].Sorted();
-                journal.Stages[i] = caseStage;
+                journal.Stages[i] = journal.Stages[i].Sorted();
             }
             return journal;
         }
@@ -28,9 +27,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         /// </summary>
         public static Stage Sorted(this Stage stage)
         {
-            var teeth = stage.Teeth;
-            teeth = teeth.OrderBy(t => t.Unn).ToList();
-            stage.Teeth = teeth;
+            stage.Teeth = stage.Teeth.OrderBy(t => t.Unn).ToList();
             return stage;
         }
 
@@ -142,12 +139,11 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
             var col1 = transformation.GetCol<double>(1);
             var col2 = transformation.GetCol<double>(2);
             var col3 = transformation.GetCol<double>(3);
-            var transf = new DataStructures.Algebra.MatrixAffine4x4f(
+            return new DataStructures.Algebra.MatrixAffine4x4f(
                 new DataStructures.Algebra.Vector3f((float) col0[0], (float) col0[1], (float) col0[2]),
                 new DataStructures.Algebra.Vector3f((float) col1[0], (float) col1[1], (float) col1[2]),
                 new DataStructures.Algebra.Vector3f((float) col2[0], (float) col2[1], (float) col2[2]),
                 new DataStructures.Algebra.Vector3f((float) col3[0], (float) col3[1], (float) col3[2]));
-            return transf;
         }
 
         private static void UpdateWithGingiva(LanlaZa.Communicate.MetadataService.Dto.Stage stage,

@@ -44,7 +44,7 @@ namespace LanlaZa.Mobile.Managers.Tests
         public void SignInStateIsKeptAcrossRestart()
         {
             var folder = NewFolder();
-            var key = EncryptionUtilities.Calculate64bitDESKeyFromString("device-key");
+            var key = EncryptionUtilities.CalculateAesKeyFromString("device-key");
             var iv = new byte[16];
             UserManager.Instance.SetupRepository(new UserRepository(new EncryptedDataHandler<User>(folder, key, iv)));
 

@@ -10,7 +10,7 @@ namespace LanlaZa.Mobile.Managers.Handlers
         /// Copies the first 32 UTF-8 bytes into a 32-byte array, and bytes past the input stay 0. A
         /// 5-byte string fills indexes 0 to 4. A 40-byte string is cut to 32.
         /// </summary>
-        public static byte[] Calculate64bitDESKeyFromString(string inputString)
+        public static byte[] CalculateAesKeyFromString(string inputString)
         {
             var inputBytes = Encoding.UTF8.GetBytes(inputString);
 

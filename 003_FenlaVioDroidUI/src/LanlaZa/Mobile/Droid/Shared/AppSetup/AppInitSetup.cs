@@ -23,7 +23,7 @@ namespace LanlaZa.Mobile.Droid.Shared.AppSetup
         public static void SetupAppOnStartup(Application app, string key, EndpointConfiguration defaultConfiguration)
         {
             var data = FileSystem.AppDataDirectory;
-            var aesKey = EncryptionUtilities.Calculate64bitDESKeyFromString(key);
+            var aesKey = EncryptionUtilities.CalculateAesKeyFromString(key);
             var user = new EncryptedDataHandler<User>(Path.Combine(data, "User"), aesKey, aesKey.Take(16).ToArray());
             UserManager.Instance.SetupRepository(new UserRepository(user));
 

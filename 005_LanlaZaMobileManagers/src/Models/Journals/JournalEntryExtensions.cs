@@ -11,13 +11,12 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         /// Sorts stages by number and each stage's teeth by tooth number, changing the journal in
         /// place and returning the same instance.
         /// </summary>
-        public static JournalEntry Case(this JournalEntry journal)
+        public static JournalEntry Sorted(this JournalEntry journal)
         {
             journal.Stages = journal.Stages.OrderBy(s => s.Number).ToList();
             for (var i = 0; i < journal.Stages.Count; i++)
             {
-                var caseStage = journal.Stages[i].Case();
-                journal.Stages[i] = caseStage;
+                journal.Stages[i] = journal.Stages[i].Sorted();
             }
             return journal;
         }
@@ -26,11 +25,9 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         /// Replaces the stage's tooth list with a sorted copy rather than sorting the existing
         /// list.
         /// </summary>
-        public static Stage Case(this Stage stage)
+        public static Stage Sorted(this Stage stage)
         {
-            var teeth = stage.Teeth;
-            teeth = teeth.OrderBy(t => t.Unn).ToList();
-            stage.Teeth = teeth;
+            stage.Teeth = stage.Teeth.OrderBy(t => t.Unn).ToList();
             return stage;
         }
 
@@ -42,7 +39,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         {
             var infos = new HashSet<ModelInfo>();
             // Sorting first makes each tooth's positions get added in stage order.
-            foreach (var stage in journal.Case().Stages)
+            foreach (var stage in journal.Sorted().Stages)
             {
                 UpdateWithGingiva(stage, infos);
                 UpdateWithTeeth(stage, infos);                
@@ -57,7 +54,7 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
         public static List<ModelResource> Resources(this JournalEntry journal)
         {
             var resources = new List<ModelResource>();
-            foreach (var s in journal.Case().Stages)
+            foreach (var s in journal.Sorted().Stages)
             {
                 var lowerGingiva = s.LowerGingiva;
                 var upperGingiva = s.UpperGingiva;
@@ -142,12 +139,11 @@ namespace LanlaZa.Mobile.Managers.Models.Journals
             var col1 = transformation.GetCol<double>(1);
             var col2 = transformation.GetCol<double>(2);
             var col3 = transformation.GetCol<double>(3);
-            var transf = new DataStructures.Algebra.MatrixAffine4x4f(
+            return new DataStructures.Algebra.MatrixAffine4x4f(
                 new DataStructures.Algebra.Vector3f((float) col0[0], (float) col0[1], (float) col0[2]),
                 new DataStructures.Algebra.Vector3f((float) col1[0], (float) col1[1], (float) col1[2]),
                 new DataStructures.Algebra.Vector3f((float) col2[0], (float) col2[1], (float) col2[2]),
                 new DataStructures.Algebra.Vector3f((float) col3[0], (float) col3[1], (float) col3[2]));
-            return transf;
         }
 
         private static void UpdateWithGingiva(LanlaZa.Communicate.MetadataService.Dto.Stage stage,

@@ -7,14 +7,14 @@ namespace LanlaZa.Mobile.Utilities
     {
         /// <summary>
         /// How a model of the given type is drawn, fully opaque. Scans are drawn with the intraoral
-        /// scan shader when <paramref name="scan01"/> is set, else as gypsum.
+        /// scan shader when <paramref name="intraoralScanShader"/> is set, else as gypsum.
         /// </summary>
-        public static RenderInfo ShaderForModelType(ModelType modelType, bool scan01)
+        public static RenderInfo ShaderForModelType(ModelType modelType, bool intraoralScanShader)
         {
-            return new RenderInfo(Shader(modelType, scan01), 1.0f);
+            return new RenderInfo(Shader(modelType, intraoralScanShader), 1.0f);
         }
 
-        private static MaterialShaderType Shader(ModelType modelType, bool scan01)
+        private static MaterialShaderType Shader(ModelType modelType, bool intraoralScanShader)
         {
             switch (modelType)
             {
@@ -29,7 +29,7 @@ namespace LanlaZa.Mobile.Utilities
                 case ModelType.ImpAntTripleTray:
                 case ModelType.WaxRim:
                 case ModelType.Tissue:
-                    return scan01 ? MaterialShaderType.Trios : MaterialShaderType.Gypsum;
+                    return intraoralScanShader ? MaterialShaderType.Trios : MaterialShaderType.Gypsum;
                 case ModelType.Gingiva:
                 case ModelType.GingivaFullDenture:
                 case ModelType.GingivaAnatomical:
